@@ -31,6 +31,8 @@ namespace MyDirtyHoe
         internal const string PluginLink = "https://www.nexusmods.com/profile/CyvaNixMods/mods";
 
         internal static ConfigFile ConfigFile;
+        // The translations folder that Translations.Load makes.
+        internal static string TranslationFilePath => Path.Combine(Paths.ConfigPath, PluginName, "Translations");
         internal static ConfigFileWatcher ConfigFileWatcher;
 
         private Harmony harmony = new Harmony(PluginGUID);
@@ -111,6 +113,7 @@ namespace MyDirtyHoe
                 PrefabManager.OnVanillaPrefabsAvailable += LoadTablePrefabs;
                 PieceManager.OnPiecesRegistered += PlantingCategory.Register;
                 FarmGrid.SetupConfigurations();
+                LocalisedText.AddLocalisations();
                 Translations.Load(this);
 
                 // Patches are applied only when the mod is enabled, so a disabled mod leaves the

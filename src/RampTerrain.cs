@@ -192,9 +192,9 @@ namespace MyDirtyHoe
 
                 // The ground finish runs over the same band - a width, not a
                 // line.
-                if (plan.Paint != MainConfig.RampPaint.Grass)
+                if (plan.Paint != MainConfig.RampPaint.None)
                 {
-                    // With Grass chosen, no paint pixels are gathered. Any other finish marks
+                    // With None chosen, no paint pixels are gathered. Any other finish marks
                     // paint even where no height changes.
                     CollectPaint(path, heightmap, minX, maxX, minZ, maxZ, edit.Paint);
                 }

@@ -1,0 +1,78 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MyDirtyHoe.Tests
+{
+    /// <summary>
+    /// The one started host the tests share, and what a player does in it: aim, pick a piece,
+    /// click, tap keys, run frames.
+    /// </summary>
+    internal static class World
+    {
+        private static bool started;
+
+        internal static Player Player => global::Player.m_localPlayer;
+
+        internal static string ConfigPath => MyDirtyHoeMod.ConfigFile.ConfigFilePath;
+
+        internal static void Start()
+        {
+            if (started) { return; }
+            started = true;
+            string root = Path.Combine(Path.GetTempPath(), "MyDirtyHoe-tests-" + System.Environment.ProcessId);
+            if (Directory.Exists(root)) { Directory.Delete(root, true); }
+            Host.Start(root);
+        }
+
+        internal static void Frames(int count = 1)
+        {
+            UnityEngine.Frames.Run(count);
+        }
+
+        /// <summary>Stands the player beside the point, picks the piece and aims at the point.</summary>
+        internal static void Aim(string piece, Vector3 point)
+        {
+            Player.transform.position = StandInWorld.OnGround(point.x - 2f, point.z);
+            Assert.True(Player.SelectPiece(piece), piece);
+            Player.SetAimPoint(point);
+            Frames(2);
+        }
+
+        /// <summary>A place click at the aimed point.</summary>
+        internal static void Place()
+        {
+            Input.TapMouse(0);
+            Frames(1);
+            Frames(15);
+        }
+
+        internal static void Tap(KeyCode key, KeyCode modifier = KeyCode.None)
+        {
+            if (modifier != KeyCode.None) { Input.Hold(modifier); }
+            Input.Tap(key);
+            Frames(1);
+            Input.ReleaseAll();
+            Frames(1);
+        }
+
+        internal static float Height(float x, float z)
+        {
+            Assert.True(Heightmap.GetHeight(new Vector3(x, 0f, z), out float height));
+            return height;
+        }
+
+        internal static Color Paint(float x, float z)
+        {
+            Vector3 point = new Vector3(x, 0f, z);
+            Heightmap heightmap = Heightmap.FindHeightmap(point);
+            heightmap.WorldToVertexMask(point, out int px, out int py);
+            return heightmap.GetPaintMask(px, py);
+        }
+
+        internal static string LastMessage => MessageHud.instance.LastMessage()?.m_text;
+    }
+}
