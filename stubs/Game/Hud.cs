@@ -37,7 +37,7 @@ public partial class Hud : MonoBehaviour
 
     // hud_root / BuildHud / SelectedInfo / {Bkg2, selected_piece, piece_description}, and the
     // selection window beside it.
-    void BuildLayout()
+    public void BuildLayout()
     {
         m_rootObject = NewUi("hud_root", transform);
         m_buildHud = NewUi("BuildHud", m_rootObject.transform);
@@ -52,7 +52,7 @@ public partial class Hud : MonoBehaviour
         m_pieceSelectionWindow = NewUi("PieceSelection", m_buildHud.transform);
     }
 
-    static GameObject NewUi(string name, Transform parent)
+    public static GameObject NewUi(string name, Transform parent)
     {
         GameObject go = new GameObject(name, typeof(RectTransform));
         go.transform.SetParent(parent, false);

@@ -57,7 +57,7 @@ public partial class Inventory
         return FreeSpaceFor(item) >= stack;
     }
 
-    int FreeSpaceFor(ItemDrop.ItemData item)
+    public int FreeSpaceFor(ItemDrop.ItemData item)
     {
         int max = Math.Max(1, item.m_shared.m_maxStackSize);
         int space = (m_width * m_height - m_inventory.Count) * max;
@@ -104,7 +104,7 @@ public partial class Inventory
         return true;
     }
 
-    Vector2i FreeSlot()
+    public Vector2i FreeSlot()
     {
         for (int y = 0; y < m_height; y++)
         {

@@ -6,12 +6,12 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
-public interface IPlaced
+public partial interface IPlaced
 {
     void OnPlaced();
 }
 
-public interface IRemoved
+public partial interface IRemoved
 {
     void OnRemoved();
 }

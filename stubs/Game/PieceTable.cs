@@ -107,7 +107,7 @@ public partial class PieceTable : MonoBehaviour
     public void NextCategory() => StepCategory(1);
     public void PrevCategory() => StepCategory(-1);
 
-    void StepCategory(int step)
+    public void StepCategory(int step)
     {
         List<Piece.PieceCategory> categories = GetCategories();
         if (!m_useCategories || categories.Count == 0) return;

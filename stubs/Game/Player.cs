@@ -100,7 +100,7 @@ public partial class Player : Humanoid
             && !Menu.IsVisible() && !TextInput.IsVisible() && !InventoryGui.IsVisible() && !Minimap.IsOpen();
     }
 
-    void ReadMoveInput(bool takeInput)
+    public void ReadMoveInput(bool takeInput)
     {
         Vector3 move = Vector3.zero;
         if (takeInput)
@@ -128,7 +128,7 @@ public partial class Player : Humanoid
     public float GetStamina() => m_stamina;
     public float GetMaxStamina() => m_maxStamina;
 
-    void UpdateStamina(float dt)
+    public void UpdateStamina(float dt)
     {
         if (m_staminaRegenTimer > 0f) { m_staminaRegenTimer -= dt; return; }
         float regen = m_staminaRegen;
@@ -412,6 +412,9 @@ public partial class Player : Humanoid
         m_placementGhost.SetActive(true);
         m_placementStatus = PlacementStatus.Valid;
         m_placementGhost.transform.position = point;
+        // A levelling tool levels to the height the player stands at.
+        TerrainOp op = m_placementGhost.GetComponent<TerrainOp>();
+        if (op != null && op.m_settings.m_level) m_placementGhost.transform.position = new Vector3(point.x, transform.position.y, point.z);
         m_placementGhost.transform.rotation = Quaternion.Euler(0f, m_placeRotationDegrees * m_placeRotation, 0f);
 
         if (ghostPiece != null && ghostPiece.m_groundOnly && heightmap == null)

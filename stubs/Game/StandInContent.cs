@@ -53,7 +53,7 @@ public static partial class StandInContent
     }
 
     // ---- helpers ----
-    static GameObject New(string name, string layer = "Default")
+    public static GameObject New(string name, string layer = "Default")
     {
         GameObject go = new GameObject(name);
         int l = LayerMask.NameToLayer(layer);
@@ -62,7 +62,7 @@ public static partial class StandInContent
         return go;
     }
 
-    static GameObject Child(GameObject parent, string name)
+    public static GameObject Child(GameObject parent, string name)
     {
         GameObject go = new GameObject(name);
         go.layer = parent.layer;
@@ -88,12 +88,12 @@ public static partial class StandInContent
         return mesh;
     }
 
-    static Material NewMaterial(string name, string shader = "Standard")
+    public static Material NewMaterial(string name, string shader = "Standard")
     {
         return new Material(Shader.Find(shader)) { name = name };
     }
 
-    static Sprite Icon(string name)
+    public static Sprite Icon(string name)
     {
         Texture2D texture = new Texture2D(4, 4) { name = name };
         Sprite sprite = Sprite.Create(texture, new Rect(0f, 0f, 4f, 4f), new Vector2(0.5f, 0.5f));
@@ -102,7 +102,7 @@ public static partial class StandInContent
     }
 
     // A model child with a box mesh, a renderer and a box collider.
-    static void Model(GameObject go, Vector3 size, string layer)
+    public static void Model(GameObject go, Vector3 size, string layer)
     {
         GameObject model = Child(go, "model");
         int l = LayerMask.NameToLayer(layer);
@@ -114,14 +114,14 @@ public static partial class StandInContent
         box.center = new Vector3(0f, size.y * 0.5f, 0f);
     }
 
-    static ZNetView NetView(GameObject go, bool persistent = true)
+    public static ZNetView NetView(GameObject go, bool persistent = true)
     {
         ZNetView view = go.AddComponent<ZNetView>();
         view.m_persistent = persistent;
         return view;
     }
 
-    static EffectList Effects(params string[] names)
+    public static EffectList Effects(params string[] names)
     {
         var list = new List<EffectList.EffectData>();
         foreach (string name in names)
@@ -133,7 +133,7 @@ public static partial class StandInContent
     }
 
     // ---- content ----
-    static void BuildEffects()
+    public static void BuildEffects()
     {
         foreach (string name in new[]
         {
@@ -147,7 +147,7 @@ public static partial class StandInContent
         }
     }
 
-    static GameObject Item(string name, string token, ItemDrop.ItemData.ItemType type, int stack, float weight)
+    public static GameObject Item(string name, string token, ItemDrop.ItemData.ItemType type, int stack, float weight)
     {
         GameObject go = New(name, "item");
         NetView(go);
@@ -163,7 +163,7 @@ public static partial class StandInContent
         return go;
     }
 
-    static void BuildItems()
+    public static void BuildItems()
     {
         Item("Wood", "$item_wood", ItemDrop.ItemData.ItemType.Material, 50, 2f);
         Item("Stone", "$item_stone", ItemDrop.ItemData.ItemType.Material, 50, 2f);
@@ -175,12 +175,12 @@ public static partial class StandInContent
         Item("FirCone", "$item_fircone", ItemDrop.ItemData.ItemType.Material, 100, 0.1f);
     }
 
-    static Piece.Requirement[] Cost(string item, int amount)
+    public static Piece.Requirement[] Cost(string item, int amount)
     {
         return new[] { new Piece.Requirement { m_resItem = Get(item).GetComponent<ItemDrop>(), m_amount = amount, m_recover = true } };
     }
 
-    static Piece NewPiece(GameObject go, string token, Piece.PieceCategory category, EffectList placeEffect)
+    public static Piece NewPiece(GameObject go, string token, Piece.PieceCategory category, EffectList placeEffect)
     {
         Piece piece = go.AddComponent<Piece>();
         piece.m_name = token;
@@ -191,7 +191,7 @@ public static partial class StandInContent
         return piece;
     }
 
-    static void BuildStations()
+    public static void BuildStations()
     {
         foreach (var (name, token, size) in new[]
         {
@@ -210,7 +210,7 @@ public static partial class StandInContent
     }
 
     // A terrain tool piece: ground only, no collider, with the given terrain operation.
-    static GameObject TerrainPiece(string name, string token, EffectList effect, System.Action<TerrainOp.Settings> setup)
+    public static GameObject TerrainPiece(string name, string token, EffectList effect, System.Action<TerrainOp.Settings> setup)
     {
         GameObject go = New(name, "piece_nonsolid");
         NetView(go, false);
@@ -224,7 +224,7 @@ public static partial class StandInContent
         return go;
     }
 
-    static GameObject Sapling(string name, string token, string seed, bool crop)
+    public static GameObject Sapling(string name, string token, string seed, bool crop)
     {
         GameObject go = New(name, "piece_nonsolid");
         NetView(go);
@@ -241,7 +241,7 @@ public static partial class StandInContent
         return go;
     }
 
-    static GameObject Tool(string name, string token, PieceTable table)
+    public static GameObject Tool(string name, string token, PieceTable table)
     {
         GameObject go = Item(name, token, ItemDrop.ItemData.ItemType.Tool, 1, 2f);
         ItemDrop.ItemData.SharedData shared = go.GetComponent<ItemDrop>().m_itemData.m_shared;
@@ -253,7 +253,7 @@ public static partial class StandInContent
         return go;
     }
 
-    static PieceTable Table(string name, Skills.SkillType skill, params GameObject[] pieces)
+    public static PieceTable Table(string name, Skills.SkillType skill, params GameObject[] pieces)
     {
         GameObject go = New(name);
         PieceTable table = go.AddComponent<PieceTable>();
@@ -264,7 +264,7 @@ public static partial class StandInContent
         return table;
     }
 
-    static void BuildTools()
+    public static void BuildTools()
     {
         EffectList hoeEffect = Effects("vfx_Place_mud_road", "sfx_build_hoe");
         GameObject path = TerrainPiece("path_v2", "$piece_path", hoeEffect, s => { s.m_paintCleared = true; s.m_paintRadius = 2f; s.m_paintType = TerrainOp.PaintType.Dirt; });
@@ -283,7 +283,7 @@ public static partial class StandInContent
             Sapling("FirTree_Sapling", "$piece_fir_sapling", "FirCone", false)));
     }
 
-    static void BuildWorldObjects()
+    public static void BuildWorldObjects()
     {
         GameObject stone = New("Pickable_Stone", "Default_small");
         NetView(stone);
@@ -321,7 +321,7 @@ public static partial class StandInContent
         Model(bush, new Vector3(1.2f, 1f, 1.2f), "Default_small");
     }
 
-    static void BuildRocks()
+    public static void BuildRocks()
     {
         foreach (var (name, kind, size) in new (string, string, Vector3)[]
         {
@@ -358,7 +358,7 @@ public static partial class StandInContent
         }
     }
 
-    static void BuildClutter()
+    public static void BuildClutter()
     {
         foreach (string name in new[]
         {
@@ -392,13 +392,13 @@ public static partial class StandInContent
         }
     }
 
-    static void BuildWater()
+    public static void BuildWater()
     {
         GameObject go = New("WaterLiquid", "Water");
         go.AddComponent<LiquidVolume>();
     }
 
-    static void BuildPlayer()
+    public static void BuildPlayer()
     {
         GameObject go = New("Player", "character");
         NetView(go, false);

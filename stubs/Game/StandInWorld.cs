@@ -1,4 +1,4 @@
-// Host-facing: loads and unloads the stand-in game's world, in the order the game does it.
+// Stand-in for the game loading a world (host-facing), in the order the game does it.
 //   StandInWorld.Load(): the "main" scene; _NetScene with ZNet and ZNetScene (its prefabs from
 //   StandInContent, then Awake); _GameMain with ObjectDB (items, terrain ops, then Awake), Game
 //   and MaterialMan; the terrain (Heightmap.CreateWorld, which also makes the ZoneSystem); the
@@ -78,7 +78,7 @@ public static partial class StandInWorld
 
     // Adds the component to an inactive object, lets the caller fill its fields as the scene
     // would have them, then activates the object so Awake runs with them.
-    static T WithAwake<T>(GameObject go, Action<T> setup) where T : Component
+    public static T WithAwake<T>(GameObject go, Action<T> setup) where T : Component
     {
         bool active = go.activeSelf;
         go.SetActive(false);

@@ -29,7 +29,7 @@ public partial class ZInput
         { "Escape", KeyCode.Escape },
     };
 
-    static KeyCode Key(string name) => m_buttons.TryGetValue(name, out KeyCode key) ? key : KeyCode.None;
+    public static KeyCode Key(string name) => m_buttons.TryGetValue(name, out KeyCode key) ? key : KeyCode.None;
 
     public static bool GetButtonDown(string name) { KeyCode k = Key(name); return k != KeyCode.None && Input.GetKeyDown(k); }
     public static bool GetButton(string name) { KeyCode k = Key(name); return k != KeyCode.None && Input.GetKey(k); }

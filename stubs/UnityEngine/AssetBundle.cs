@@ -24,21 +24,16 @@ namespace UnityEngine
     {
         public static readonly List<AssetBundle> Loaded = new List<AssetBundle>();
         public List<Object> u_assets = new List<Object>();
-        public bool isStreamedSceneAssetBundle;
 
         public static AssetBundle LoadFromMemory(byte[] binary) => binary == null ? null : Parse(Encoding.UTF8.GetString(binary), "");
-        public static AssetBundle LoadFromMemory(byte[] binary, uint crc) => LoadFromMemory(binary);
         public static AssetBundle LoadFromStream(Stream stream)
         {
             if (stream == null) return null;
             using var reader = new StreamReader(stream, Encoding.UTF8, true, 4096, true);
             return Parse(reader.ReadToEnd(), "");
         }
-        public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? Parse(File.ReadAllText(path), Path.GetFileName(path)) : null;
-        public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() => Loaded.Where(b => b != null);
 
         public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
         public Object LoadAsset(string name, Type type)
         {
             if (string.IsNullOrEmpty(name)) return null;
@@ -53,15 +48,6 @@ namespace UnityEngine
             return null;
         }
         public T[] LoadAllAssets<T>() where T : Object => u_assets.Select(a => AsType(a, typeof(T))).Where(a => a != null).Cast<T>().ToArray();
-        public Object[] LoadAllAssets() => u_assets.ToArray();
-        public string[] GetAllAssetNames() => u_assets.Select(a => a.name.ToLowerInvariant()).ToArray();
-        public bool Contains(string name) => LoadAsset(name) != null;
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            if (unloadAllLoadedObjects) foreach (Object a in u_assets) Frames.DestroyNow(a);
-            Loaded.Remove(this);
-            u_destroyed = true;
-        }
 
         public static Object AsType(Object asset, Type type)
         {
@@ -252,7 +238,6 @@ namespace UnityEngine
                 float V(int k, float d) => k < v.Length ? v[k] : d;
                 if (type == typeof(Vector2)) return new Vector2(V(0, 0), V(1, 0));
                 if (type == typeof(Vector3)) return new Vector3(V(0, 0), V(1, 0), V(2, 0));
-                if (type == typeof(Vector4)) return new Vector4(V(0, 0), V(1, 0), V(2, 0), V(3, 0));
                 if (type == typeof(Color)) return new Color(V(0, 0), V(1, 0), V(2, 0), V(3, 1));
                 if (type == typeof(Quaternion)) return v.Length == 4 ? new Quaternion(v[0], v[1], v[2], v[3]) : Quaternion.Euler(V(0, 0), V(1, 0), V(2, 0));
             }

@@ -12,18 +12,6 @@ using System.Reflection;
 namespace UnityEngine
 {
     [AttributeUsage(AttributeTargets.Field)] public sealed partial class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed partial class SerializeReference : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed partial class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed partial class HeaderAttribute : Attribute { public string header; public HeaderAttribute(string header) { this.header = header; } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed partial class TooltipAttribute : Attribute { public string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed partial class RangeAttribute : Attribute { public float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed partial class TextAreaAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed partial class SpaceAttribute : Attribute { public SpaceAttribute(float h = 8) { } }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed partial class RequireComponent : Attribute { public Type m_Type0; public RequireComponent(Type t) { m_Type0 = t; } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed partial class DisallowMultipleComponent : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed partial class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed partial class CreateAssetMenuAttribute : Attribute { public string fileName, menuName; public int order; }
-
     public static partial class Cloner
     {
         // Engine base classes whose fields are bookkeeping, not serialised data.
@@ -62,7 +50,7 @@ namespace UnityEngine
             Frames.BuildingAssets = true; // not in the scene until the whole hierarchy is filled
             try
             {
-                var go = new GameObject(src.name) { u_activeSelf = src.u_activeSelf, u_layer = src.u_layer, u_tag = src.u_tag, isStatic = src.isStatic, hideFlags = src.hideFlags };
+                var go = new GameObject(src.name) { u_activeSelf = src.u_activeSelf, u_layer = src.u_layer, u_tag = src.u_tag, hideFlags = src.hideFlags };
                 map[src] = go;
                 Transform st = src.transform;
                 if (st is RectTransform srt)
@@ -102,7 +90,7 @@ namespace UnityEngine
             {
                 case Material m: clone = new Material(m); break;
                 case Mesh mesh:
-                    clone = new Mesh { u_vertices = (Vector3[])mesh.u_vertices.Clone(), u_triangles = (int[])mesh.u_triangles.Clone(), normals = (Vector3[])mesh.normals.Clone(), uv = (Vector2[])mesh.uv.Clone(), colors = (Color[])mesh.colors.Clone(), bounds = mesh.bounds };
+                    clone = new Mesh { u_vertices = (Vector3[])mesh.u_vertices.Clone(), u_triangles = (int[])mesh.u_triangles.Clone(), normals = (Vector3[])mesh.normals.Clone(), bounds = mesh.bounds };
                     break;
                 default:
                     clone = (Object)Activator.CreateInstance(original.GetType(), true);
@@ -120,7 +108,7 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute))) continue;
-                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField)) && !f.IsDefined(typeof(SerializeReference))) continue;
+                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
                     if (!Serializable(f.FieldType)) continue;
                     yield return f;
                 }

@@ -1,8 +1,8 @@
 // Stand-in for the Unity engine's player loop. Host-facing: Frames.Run(count, deltaTime) runs
-// frames (Start once, Update, coroutines and Invokes, LateUpdate, pending destroys, Time advances,
-// per-frame input clears). Frames.BuildingAssets (set by AssetBundle) makes new GameObjects
-// prefab assets outside the scene. Frames.UnloadScene() destroys every scene object that was not
-// marked DontDestroyOnLoad.
+// frames (Start once, Update, coroutines, LateUpdate, pending destroys, Time advances, per-frame
+// input clears). Frames.BuildingAssets (set by AssetBundle) makes new GameObjects prefab assets
+// outside the scene; Frames.MakePrefab takes a hierarchy out of the scene the same way.
+// Frames.UnloadScene() destroys every scene object not kept by DontDestroyOnLoad.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,10 +17,7 @@ namespace UnityEngine
         public static List<GameObject> Objects = new List<GameObject>();
         public static readonly List<(Object obj, float time)> s_pendingDestroy = new List<(Object, float)>();
         public static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
-        public static readonly List<InvokeEntry> s_invokes = new List<InvokeEntry>();
         public static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
-
-        public class InvokeEntry { public MonoBehaviour owner; public string method; public float time; public float repeat; }
 
         public static void Register(GameObject go) => Objects.Add(go);
         public static IEnumerable<GameObject> LiveObjects() { foreach (GameObject go in Objects.ToArray()) if (!go.u_destroyed) yield return go; }
@@ -31,21 +28,17 @@ namespace UnityEngine
             for (int i = 0; i < count; i++)
             {
                 Time.deltaTime = deltaTime;
-                Time.unscaledDeltaTime = deltaTime;
                 var behaviours = Behaviours();
                 foreach (MonoBehaviour mb in behaviours)
-                    if (!mb.u_started && mb.isActiveAndEnabled) { mb.u_started = true; CallStart(mb); }
+                    if (!mb.u_started && mb.isActiveAndEnabled) { mb.u_started = true; if (Call(mb, "Start") is IEnumerator e) StartCoroutine(mb, e); }
                 foreach (MonoBehaviour mb in behaviours)
                     if (mb.u_started && mb.isActiveAndEnabled) Call(mb, "Update");
-                RunInvokes();
-                RunCoroutines(false);
+                RunCoroutines();
                 foreach (MonoBehaviour mb in Behaviours())
                     if (mb.u_started && mb.isActiveAndEnabled) Call(mb, "LateUpdate");
-                RunCoroutines(true);
                 RunPendingDestroys();
                 Time.time += deltaTime;
                 Time.unscaledTime += deltaTime;
-                Time.realtimeSinceStartup += deltaTime;
                 Time.timeAsDouble = Time.time;
                 Time.frameCount++;
                 Input.EndFrame();
@@ -64,7 +57,7 @@ namespace UnityEngine
             return list;
         }
 
-        // ---- messages ----
+        // ---- messages: parameterless methods of any visibility, found by name ----
         public static MethodInfo FindMessage(Type type, string name)
         {
             if (s_methods.TryGetValue((type, name), out var m)) return m;
@@ -78,33 +71,18 @@ namespace UnityEngine
             return m;
         }
 
-        public static object Call(object mb, string name)
+        public static object Call(object target, string name)
         {
-            MethodInfo m = FindMessage(mb.GetType(), name);
+            MethodInfo m = FindMessage(target.GetType(), name);
             if (m == null) return null;
-            try { return m.Invoke(mb, null); }
+            try { return m.Invoke(target, null); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); return null; }
-        }
-
-        public static void CallMessage(MonoBehaviour mb, string name, object value)
-        {
-            MethodInfo m = mb.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .FirstOrDefault(x => x.Name == name && x.GetParameters().Length == (value == null ? 0 : 1))
-                ?? mb.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault(x => x.Name == name && x.GetParameters().Length == 0);
-            if (m == null) return;
-            try { m.Invoke(mb, m.GetParameters().Length == 0 ? null : new[] { value }); }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
-        }
-
-        public static void CallStart(MonoBehaviour mb)
-        {
-            if (Call(mb, "Start") is IEnumerator e) StartCoroutine(mb, e);
         }
 
         // ---- life cycle ----
         public static void ComponentAdded(Component c) => RefreshComponent(c);
 
-        // Brings a component's Awake/OnEnable/OnDisable calls in line with its active state.
+        // Brings a behaviour's Awake/OnEnable/OnDisable calls in line with its active state.
         public static void RefreshComponent(Component c)
         {
             if (c is not MonoBehaviour mb || mb.u_destroyed) return;
@@ -121,7 +99,7 @@ namespace UnityEngine
             bool enabled = active && mb.u_enabled;
             if (enabled && !mb.u_onEnabled) { mb.u_onEnabled = true; Call(mb, "OnEnable"); }
             else if (!enabled && mb.u_onEnabled) { mb.u_onEnabled = false; Call(mb, "OnDisable"); }
-            if (!active) StopCoroutine(mb, null, null);
+            if (!active) StopCoroutines(mb);
         }
 
         public static void RefreshActive(GameObject go)
@@ -189,8 +167,7 @@ namespace UnityEngine
             {
                 if (mb.u_onEnabled) { mb.u_onEnabled = false; Call(mb, "OnDisable"); }
                 if (mb.u_awoken) Call(mb, "OnDestroy");
-                StopCoroutine(mb, null, null);
-                CancelInvoke(mb, null);
+                StopCoroutines(mb);
             }
             c.u_destroyed = true;
         }
@@ -203,56 +180,50 @@ namespace UnityEngine
             Objects.RemoveAll(go => go.u_destroyed);
         }
 
-        // ---- coroutines ----
+        // ---- coroutines: yield null (next frame), WaitForSeconds, another IEnumerator or a
+        // Coroutine (runs/waits for it); a coroutine stops when its object is inactive or gone ----
         public static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) return null;
             var co = new Coroutine { owner = owner };
             co.stack.Push(routine);
             s_coroutines.Add(co);
-            Step(co, false);
+            Step(co);
             return co;
         }
 
-        public static void StopCoroutine(MonoBehaviour owner, Coroutine co, IEnumerator routine)
+        public static void StopCoroutines(MonoBehaviour owner)
         {
             foreach (Coroutine c in s_coroutines.ToArray())
-            {
-                if (c.owner != owner && !ReferenceEquals(c.owner, owner)) continue;
-                if (co != null && c != co) continue;
-                if (routine != null && !c.stack.Contains(routine)) continue;
-                c.done = true;
-                s_coroutines.Remove(c);
-            }
+                if (ReferenceEquals(c.owner, owner)) { c.done = true; s_coroutines.Remove(c); }
         }
 
-        public static void RunCoroutines(bool endOfFrame)
+        public static void RunCoroutines()
         {
             foreach (Coroutine co in s_coroutines.ToArray())
             {
                 if (co.done) continue;
                 if (co.owner == null || !co.owner.gameObject.activeInHierarchy) { co.done = true; s_coroutines.Remove(co); continue; }
-                Step(co, endOfFrame);
+                if (Ready(co)) Step(co);
             }
         }
 
-        // Runs a coroutine until its next wait that is not yet over.
-        public static void Step(Coroutine co, bool endOfFrame)
+        // Runs a coroutine until its next wait.
+        public static void Step(Coroutine co)
         {
-            if (!Ready(co, endOfFrame)) return;
             co.waiting = null;
             while (co.stack.Count > 0)
             {
                 IEnumerator top = co.stack.Peek();
                 bool more;
                 try { more = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); more = false; co.stack.Clear(); break; }
+                catch (Exception e) { Debug.LogException(e); co.stack.Clear(); break; }
                 if (co.done) return;
                 if (!more) { co.stack.Pop(); continue; }
                 object y = top.Current;
-                if (y is IEnumerator nested && y is not CustomYieldInstruction) { co.stack.Push(nested); continue; }
+                if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
                 if (y is WaitForSeconds w) w.until = Time.time + w.seconds;
-                co.waiting = y ?? WaitNull.Instance;
+                co.waiting = y;
                 co.waitFrame = Time.frameCount;
                 return;
             }
@@ -260,41 +231,18 @@ namespace UnityEngine
             s_coroutines.Remove(co);
         }
 
-        public partial class WaitNull { public static readonly WaitNull Instance = new WaitNull(); }
-
-        public static bool Ready(Coroutine co, bool endOfFrame)
+        public static IEnumerator InvokeLater(MonoBehaviour target, string method, float time)
         {
-            object wait = co.waiting;
-            if (wait == null) return true;
-            if (wait is WaitForEndOfFrame) return endOfFrame;
-            if (endOfFrame || Time.frameCount <= co.waitFrame) return false;
-            switch (wait)
-            {
-                case WaitNull: return true;
-                case WaitForSeconds w: return Time.time + 1e-6f >= w.until;
-                case Coroutine c: return c.done;
-                case CustomYieldInstruction cy: return !cy.keepWaiting;
-                case AsyncOperation op: return op.isDone;
-                default: return true;
-            }
+            yield return new WaitForSeconds(time);
+            Call(target, method);
         }
 
-        // ---- Invoke / InvokeRepeating ----
-        public static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
-            => s_invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.time + time, repeat = repeat });
-        public static void CancelInvoke(MonoBehaviour owner, string method) => s_invokes.RemoveAll(e => ReferenceEquals(e.owner, owner) && (method == null || e.method == method));
-        public static bool IsInvoking(MonoBehaviour owner, string method) => s_invokes.Any(e => ReferenceEquals(e.owner, owner) && e.method == method);
-
-        public static void RunInvokes()
+        public static bool Ready(Coroutine co)
         {
-            foreach (InvokeEntry e in s_invokes.ToArray())
-            {
-                if (e.owner == null) { s_invokes.Remove(e); continue; }
-                if (Time.time + 1e-6f < e.time || !e.owner.isActiveAndEnabled) continue;
-                if (e.repeat > 0) e.time += e.repeat; else s_invokes.Remove(e);
-                MethodInfo m = FindMessage(e.owner.GetType(), e.method);
-                try { m?.Invoke(e.owner, null); } catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex); }
-            }
+            if (Time.frameCount <= co.waitFrame) return false;
+            if (co.waiting is WaitForSeconds w) return Time.time + 1e-6f >= w.until;
+            if (co.waiting is Coroutine c) return c.done;
+            return true;
         }
     }
 
@@ -311,39 +259,5 @@ namespace UnityEngine
     {
         public float seconds, until;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-    public partial class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        public float until;
-        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < until;
-    }
-    public sealed partial class WaitForEndOfFrame : YieldInstruction { }
-    public sealed partial class WaitForFixedUpdate : YieldInstruction { }
-    public abstract partial class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-    public sealed partial class WaitUntil : CustomYieldInstruction
-    {
-        public Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-    public sealed partial class WaitWhile : CustomYieldInstruction
-    {
-        public Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
-    }
-    public partial class AsyncOperation : YieldInstruction
-    {
-        public bool isDone = true;
-        public float progress = 1f;
-        public bool allowSceneActivation = true;
-        public event Action<AsyncOperation> completed { add => value?.Invoke(this); remove { } }
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
         public bool u_dontDestroy;
         public int u_layer;
         public string u_tag = "Untagged";
-        public bool isStatic;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, new Type[0]) { }
@@ -37,12 +36,10 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public int layer { get => u_layer; set => u_layer = value; }
         public string tag { get => u_tag; set => u_tag = value; }
-        public bool CompareTag(string t) => u_tag == t;
         public bool activeSelf => u_activeSelf;
         public bool activeInHierarchy => u_inScene && ActiveChain;
         // Active itself and through its parents (what child queries test, also on prefab assets).
         public bool ActiveChain => !u_destroyed && u_activeSelf && (u_transform.u_parent == null || u_transform.u_parent.gameObject.ActiveChain);
-        public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
 
         public void SetActive(bool value)
         {
@@ -59,8 +56,6 @@ namespace UnityEngine
                 if (type == typeof(RectTransform) && !(u_transform is RectTransform)) u_transform.ReplaceWith(new RectTransform());
                 return u_transform;
             }
-            foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                if (req.m_Type0 != null && GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
             Component c = (Component)Activator.CreateInstance(type, true);
             c.u_gameObject = this;
             u_components.Add(c);
@@ -75,11 +70,8 @@ namespace UnityEngine
                 if (!c.u_destroyed && type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public Component GetComponent(string type) => u_components.FirstOrDefault(c => !c.u_destroyed && (c.GetType().Name == type || c.GetType().FullName == type));
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null && (object)component is not Object { u_destroyed: true }; }
         public T[] GetComponents<T>() => u_components.Where(c => !c.u_destroyed && c is T).Cast<T>().ToArray();
         public Component[] GetComponents(Type type) => u_components.Where(c => !c.u_destroyed && type.IsInstanceOfType(c)).ToArray();
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
@@ -102,7 +94,6 @@ namespace UnityEngine
             CollectInChildren(typeof(T), includeInactive, list);
             return list.ToArray();
         }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
         {
             var list = new List<Component>();
@@ -130,43 +121,5 @@ namespace UnityEngine
             }
             return null;
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (Transform t = u_transform; t != null; t = t.u_parent)
-                if (includeInactive || t.gameObject.ActiveChain) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
-        }
-
-        // Finds an active scene object by name, or by path "a/b/c" from a root.
-        public static GameObject Find(string name)
-        {
-            if (string.IsNullOrEmpty(name)) return null;
-            if (name.Contains('/'))
-            {
-                string path = name.TrimStart('/');
-                int slash = path.IndexOf('/');
-                string rootName = slash < 0 ? path : path.Substring(0, slash);
-                foreach (GameObject go in Frames.LiveObjects())
-                {
-                    if (go.u_transform.u_parent != null || go.name != rootName || !go.activeInHierarchy) continue;
-                    if (slash < 0) return go;
-                    Transform t = go.u_transform.Find(path.Substring(slash + 1));
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                }
-                return null;
-            }
-            return Frames.LiveObjects().FirstOrDefault(go => go.name == name && go.activeInHierarchy);
-        }
-        public static GameObject FindWithTag(string tag) => Frames.LiveObjects().FirstOrDefault(go => go.u_tag == tag && go.activeInHierarchy);
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (Component c in u_components.ToArray())
-                if (c is MonoBehaviour mb && !c.u_destroyed) Frames.CallMessage(mb, methodName, value);
-        }
     }
-
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's Input: key, mouse button and scroll state. Host-facing:
 // Hold/Release/Tap a key (mouse buttons as KeyCode.Mouse0..6), TapMouse(button), SetScroll(y),
-// SetMousePosition, ReleaseAll. "Down"/"up"/scroll last for the next frame (Frames.Run clears them).
+// ReleaseAll. "Down"/"up"/scroll last for the next frame (Frames.Run clears them).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -12,7 +12,6 @@ namespace UnityEngine
         public static readonly HashSet<KeyCode> s_up = new HashSet<KeyCode>();
         public static readonly HashSet<KeyCode> s_tapped = new HashSet<KeyCode>();
         public static Vector2 s_scroll;
-        public static Vector3 mousePosition;
 
         // ---- host-facing ----
         public static void Hold(KeyCode key) { if (s_held.Add(key)) s_down.Add(key); }
@@ -20,7 +19,6 @@ namespace UnityEngine
         public static void Tap(KeyCode key) { Hold(key); s_down.Add(key); s_tapped.Add(key); }
         public static void TapMouse(int button) => Tap(KeyCode.Mouse0 + button);
         public static void SetScroll(float y) => s_scroll = new Vector2(0, y);
-        public static void SetMousePosition(Vector3 p) => mousePosition = p;
         public static void ReleaseAll() { s_held.Clear(); s_down.Clear(); s_up.Clear(); s_tapped.Clear(); s_scroll = Vector2.zero; }
 
         // Called by Frames.Run at the end of each frame.
@@ -37,14 +35,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => s_held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => s_up.Contains(key);
-        public static bool GetKey(string name) => System.Enum.TryParse(name, true, out KeyCode k) && GetKey(k);
-        public static bool GetKeyDown(string name) => System.Enum.TryParse(name, true, out KeyCode k) && GetKeyDown(k);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static Vector2 mouseScrollDelta => s_scroll;
-        public static bool anyKey => s_held.Count > 0;
-        public static bool anyKeyDown => s_down.Count > 0;
-        public static float GetAxis(string axis) => axis == "Mouse ScrollWheel" ? s_scroll.y : 0f;
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's physics queries: Raycast/RaycastAll/OverlapSphere/
 // OverlapCapsule/OverlapBox over the colliders that exist, are enabled and are active in the scene
 // (BoxCollider, SphereCollider, CapsuleCollider, MeshCollider against its mesh triangles in world
-// space, both faces). Nothing moves by itself (Rigidbody is a data holder).
+// space, both faces).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,8 +9,6 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-    public enum ForceMode { Force, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
-    public enum RigidbodyConstraints { None = 0, FreezeAll = 126 }
 
     public partial struct RaycastHit
     {
@@ -20,37 +18,15 @@ namespace UnityEngine
         public Collider u_collider;
         public Collider collider => u_collider;
         public Transform transform => u_collider?.transform;
-        public Rigidbody rigidbody => u_collider?.attachedRigidbody;
-        public Vector2 textureCoord;
     }
-
-    public partial class Rigidbody : Component
-    {
-        public bool isKinematic, useGravity = true, detectCollisions = true;
-        public float mass = 1f, drag, angularDrag = 0.05f;
-        public Vector3 velocity, angularVelocity, centerOfMass;
-        public RigidbodyConstraints constraints;
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion r) => transform.rotation = r;
-        public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force) { if (mode == ForceMode.VelocityChange) velocity += f; else if (mode == ForceMode.Impulse) velocity += f / mass; }
-        public void Sleep() { }
-        public void WakeUp() { }
-    }
-
-    public partial class PhysicsMaterial : Object { public float staticFriction = 0.6f, dynamicFriction = 0.6f, bounciness; }
 
     public partial class Collider : Component
     {
         public bool enabled = true;
         public bool isTrigger;
-        public PhysicsMaterial sharedMaterial, material;
-        public float contactOffset = 0.01f;
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
         public virtual Vector3 ClosestPoint(Vector3 p) => bounds.ClosestPoint(p);
-        public Vector3 ClosestPointOnBounds(Vector3 p) => bounds.ClosestPoint(p);
         public virtual bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) { hit = default; return false; }
 
         // Shortest distance between the segment a-b and this collider (convex shapes: the distance
@@ -261,7 +237,6 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
         public const int AllLayers = -1;
         public static bool queriesHitTriggers = true;
-        public static Vector3 gravity = new Vector3(0, -9.81f, 0);
 
         // Colliders that exist, are enabled, are active in the scene and pass the mask/trigger test.
         public static IEnumerable<Collider> Colliders(int layerMask, QueryTriggerInteraction q)
@@ -275,12 +250,8 @@ namespace UnityEngine
             }
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => Raycast(origin, direction, out _, maxDistance, layerMask, q);
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
             => Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, q);
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => Raycast(ray, out _, maxDistance, layerMask, q);
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         {
             RaycastHit[] hits = RaycastAll(ray, maxDistance, layerMask, q);
@@ -297,54 +268,10 @@ namespace UnityEngine
                 if (c.Raycast(ray, out RaycastHit h, maxDistance)) hits.Add(h);
             return hits.OrderBy(h => h.distance).ToArray();
         }
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            RaycastHit[] hits = RaycastAll(ray, maxDistance, layerMask, q);
-            int n = Math.Min(hits.Length, results.Length);
-            Array.Copy(hits, results, n);
-            return n;
-        }
-        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => RaycastNonAlloc(new Ray(origin, direction), results, maxDistance, layerMask, q);
-
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
             => Colliders(layerMask, q).Where(c => c.DistanceTo(position) <= radius).ToArray();
-        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => Fill(OverlapSphere(position, radius, layerMask, q), results);
         public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
             => Colliders(layerMask, q).Where(c => c.DistanceToSegment(point0, point1) <= radius).ToArray();
-        public static int OverlapCapsuleNonAlloc(Vector3 point0, Vector3 point1, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => Fill(OverlapCapsule(point0, point1, radius, layerMask, q), results);
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            Quaternion inv = Quaternion.Inverse(orientation.normalized);
-            return Colliders(layerMask, q).Where(c =>
-            {
-                // A point of the collider inside the box: test the collider's closest point to the box centre.
-                Vector3 l = inv * (c.ClosestPoint(center) - center);
-                return Mathf.Abs(l.x) <= halfExtents.x && Mathf.Abs(l.y) <= halfExtents.y && Mathf.Abs(l.z) <= halfExtents.z;
-            }).ToArray();
-        }
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => OverlapSphere(position, radius, layerMask, q).Length > 0;
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            // Marches the sphere along the ray in steps of its radius.
-            hitInfo = default;
-            Vector3 d = direction.normalized;
-            float step = Mathf.Max(0.05f, radius * 0.5f), limit = float.IsInfinity(maxDistance) ? 1000f : maxDistance;
-            for (float t = 0; t <= limit; t += step)
-            {
-                Vector3 p = origin + d * t;
-                Collider c = Colliders(layerMask, q).OrderBy(x => x.DistanceTo(p)).FirstOrDefault(x => x.DistanceTo(p) <= radius);
-                if (c != null) { Vector3 cp = c.ClosestPoint(p); hitInfo = new RaycastHit { point = cp, distance = t, normal = (p - cp).normalized, u_collider = c }; return true; }
-            }
-            return false;
-        }
-        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
-        public static void SyncTransforms() { }
-        public static int Fill(Collider[] found, Collider[] results) { int n = Math.Min(found.Length, results.Length); Array.Copy(found, results, n); return n; }
-
         // ---- geometry helpers ----
         public static bool RaySphere(Ray ray, Vector3 c, float r, out float t)
         {

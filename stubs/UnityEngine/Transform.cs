@@ -12,12 +12,10 @@ namespace UnityEngine
         public Vector3 u_localPosition;
         public Quaternion u_localRotation = Quaternion.identity;
         public Vector3 u_localScale = Vector3.one;
-        public bool hasChanged = true;
 
-        public Vector3 localPosition { get => u_localPosition; set { u_localPosition = value; hasChanged = true; } }
-        public Quaternion localRotation { get => u_localRotation; set { u_localRotation = value.normalized; hasChanged = true; } }
-        public Vector3 localScale { get => u_localScale; set { u_localScale = value; hasChanged = true; } }
-        public Vector3 localEulerAngles { get => u_localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+        public Vector3 localPosition { get => u_localPosition; set { u_localPosition = value; } }
+        public Quaternion localRotation { get => u_localRotation; set { u_localRotation = value.normalized; } }
+        public Vector3 localScale { get => u_localScale; set { u_localScale = value; } }
 
         public Vector3 position
         {
@@ -32,29 +30,22 @@ namespace UnityEngine
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => u_parent == null ? u_localScale : Vector3.Scale(u_parent.lossyScale, u_localScale);
 
-        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
-        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
+        public Vector3 forward => rotation * Vector3.forward;
+        public Vector3 right => rotation * Vector3.right;
+        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 local = u_localPosition + u_localRotation * Vector3.Scale(u_localScale, p);
             return u_parent == null ? local : u_parent.TransformPoint(local);
         }
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 v = u_parent == null ? p : u_parent.InverseTransformPoint(p);
             return DivideScale(Quaternion.Inverse(u_localRotation) * (v - u_localPosition), u_localScale);
         }
-        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v)
-        {
-            Vector3 local = u_localRotation * Vector3.Scale(u_localScale, v);
-            return u_parent == null ? local : u_parent.TransformVector(local);
-        }
         public Vector3 InverseTransformVector(Vector3 v)
         {
             Vector3 w = u_parent == null ? v : u_parent.InverseTransformVector(v);
@@ -62,43 +53,20 @@ namespace UnityEngine
         }
         public static Vector3 DivideScale(Vector3 v, Vector3 s) => new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
 
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get
+            {
+                Vector3 o = InverseTransformPoint(Vector3.zero), x = InverseTransformPoint(Vector3.right) - o, y = InverseTransformPoint(Vector3.up) - o, z = InverseTransformPoint(Vector3.forward) - o;
+                return new Matrix4x4 { m00 = x.x, m10 = x.y, m20 = x.z, m01 = y.x, m11 = y.y, m21 = y.z, m02 = z.x, m12 = z.y, m22 = z.z, m03 = o.x, m13 = o.y, m23 = o.z, m33 = 1 };
+            }
+        }
         public Matrix4x4 localToWorldMatrix => u_parent == null ? Matrix4x4.TRS(u_localPosition, u_localRotation, u_localScale) : u_parent.localToWorldMatrix * Matrix4x4.TRS(u_localPosition, u_localRotation, u_localScale);
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
-
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public void SetLocalPositionAndRotation(Vector3 p, Quaternion r) { localPosition = p; localRotation = r; }
-        public void Translate(Vector3 v) => position += rotation * v;
-        public void Translate(Vector3 v, Space space) => position += space == Space.Self ? rotation * v : v;
-        public void Rotate(Vector3 euler, Space space = Space.Self)
-        {
-            Quaternion q = Quaternion.Euler(euler);
-            if (space == Space.Self) localRotation = u_localRotation * q;
-            else rotation = q * rotation;
-        }
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-        public void Rotate(Vector3 axis, float angle, Space space = Space.Self)
-        {
-            if (space == Space.Self) localRotation = u_localRotation * Quaternion.AngleAxis(angle, axis);
-            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-        public void LookAt(Vector3 target) => LookAt(target, Vector3.up);
-        public void LookAt(Vector3 target, Vector3 worldUp) { Vector3 d = target - position; if (d != Vector3.zero) rotation = Quaternion.LookRotation(d, worldUp); }
-        public void LookAt(Transform target) => LookAt(target.position);
 
         public Transform parent { get => u_parent; set => SetParent(value, true); }
         public Transform root { get { Transform t = this; while (t.u_parent != null) t = t.u_parent; return t; } }
         public int childCount => u_children.Count;
         public Transform GetChild(int index) => u_children[index];
-        public int GetSiblingIndex() => u_parent == null ? 0 : u_parent.u_children.IndexOf(this);
-        public void SetSiblingIndex(int i) { if (u_parent == null) return; u_parent.u_children.Remove(this); u_parent.u_children.Insert(Mathf.Clamp(i, 0, u_parent.u_children.Count), this); }
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.u_parent) if (t == p) return true; return false; }
         public IEnumerator GetEnumerator() => u_children.ToArray().GetEnumerator();
 
@@ -116,12 +84,10 @@ namespace UnityEngine
                 u_localRotation = p == null ? rot : Quaternion.Inverse(p.rotation) * rot;
                 u_localScale = p == null ? scale : DivideScale(scale, p.lossyScale);
             }
-            hasChanged = true;
             if (p != null && p.gameObject.u_inScene && !gameObject.u_inScene) Frames.MarkInScene(gameObject);
             else if (p != null && !p.gameObject.u_inScene && gameObject.u_inScene) Frames.MakePrefab(gameObject);
             Frames.RefreshActive(gameObject);
         }
-        public void DetachChildren() { foreach (Transform c in u_children.ToArray()) c.SetParent(null); }
 
         // Finds a descendant by path "a/b/c" (names of direct children at each step).
         public Transform Find(string path)
@@ -137,7 +103,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string path) => Find(path);
 
         // Used when AddComponent<RectTransform>() replaces a plain Transform.
         public void ReplaceWith(Transform t)
@@ -153,8 +118,6 @@ namespace UnityEngine
         }
     }
 
-    public enum Space { World, Self }
-
     public partial class RectTransform : Transform
     {
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f);
@@ -166,7 +129,6 @@ namespace UnityEngine
             get => new Vector2(u_localPosition.x, u_localPosition.y);
             set => localPosition = new Vector3(value.x, value.y, u_localPosition.z);
         }
-        public Vector3 anchoredPosition3D { get => u_localPosition; set => localPosition = value; }
         public Rect rect => new Rect(-pivot.x * Size.x, -pivot.y * Size.y, Size.x, Size.y);
         public Vector2 Size
         {
@@ -186,20 +148,5 @@ namespace UnityEngine
             get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
             set { Vector2 d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); }
         }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Vector2 parentSize = u_parent is RectTransform pr ? pr.Size : Vector2.zero;
-            if (axis == Axis.Horizontal) sizeDelta = new Vector2(size - (anchorMax.x - anchorMin.x) * parentSize.x, sizeDelta.y);
-            else sizeDelta = new Vector2(sizeDelta.x, size - (anchorMax.y - anchorMin.y) * parentSize.y);
-        }
-        public void GetWorldCorners(Vector3[] corners)
-        {
-            Rect r = rect;
-            corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0));
-            corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0));
-            corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0));
-            corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0));
-        }
-        public enum Axis { Horizontal, Vertical }
     }
 }
