@@ -8,6 +8,8 @@ using UnityEngine;
 string root = Path.Combine(Path.GetTempPath(), "MyDirtyHoe-example");
 Host.Start(root);
 Out.WriteLine("Config files: " + BepInEx.Paths.ConfigPath);
+Out.WriteLine("Patched game methods: " + System.Linq.Enumerable.Count(HarmonyLib.Harmony.GetAllPatchedMethods()));
+Out.WriteLine("Holding " + Player.m_localPlayer.RightItem?.m_dropPrefab?.name + ", " + Player.m_localPlayer.m_buildPieces?.m_pieces.Count + " pieces in its table");
 
 foreach (string command in args)
 {
