@@ -56,6 +56,9 @@ namespace UnityEngine
                 if (type == typeof(RectTransform) && !(u_transform is RectTransform)) u_transform.ReplaceWith(new RectTransform());
                 return u_transform;
             }
+            // As the engine does, the components a type requires are added first when missing.
+            foreach (RequireComponent require in type.GetCustomAttributes(typeof(RequireComponent), true))
+                if (GetComponent(require.m_Type0) == null) AddComponent(require.m_Type0);
             Component c = (Component)Activator.CreateInstance(type, true);
             c.u_gameObject = this;
             u_components.Add(c);

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's renderers as plain data holders (nothing is drawn): Renderer,
 // MeshRenderer, SkinnedMeshRenderer, ParticleSystemRenderer, MeshFilter, LineRenderer, TextMesh,
-// Graphics.
+// Graphics; RequireComponent (AddComponent adds what a type requires).
 using System.Linq;
 using UnityEngine.Rendering;
 
@@ -68,6 +68,7 @@ namespace UnityEngine
     public enum TextAlignment { Left, Center, Right }
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 
+    [RequireComponent(typeof(MeshRenderer))]
     public partial class TextMesh : Component
     {
         public string text = "";
@@ -78,6 +79,13 @@ namespace UnityEngine
         public TextAlignment alignment;
         public Color color = Color.white;
         public bool richText = true;
+    }
+
+    [System.AttributeUsage(System.AttributeTargets.Class, AllowMultiple = true)]
+    public sealed partial class RequireComponent : System.Attribute
+    {
+        public System.Type m_Type0;
+        public RequireComponent(System.Type requiredComponent) { m_Type0 = requiredComponent; }
     }
 
     public static partial class Graphics
