@@ -19,13 +19,18 @@ namespace MyDirtyHoe.Tests
 
         internal static string ConfigPath => MyDirtyHoeMod.ConfigFile.ConfigFilePath;
 
+        /// <summary>Starts the host once; each test then begins with a rested player, no key held.</summary>
         internal static void Start()
         {
-            if (started) { return; }
-            started = true;
-            string root = Path.Combine(Path.GetTempPath(), "MyDirtyHoe-tests-" + System.Environment.ProcessId);
-            if (Directory.Exists(root)) { Directory.Delete(root, true); }
-            Host.Start(root);
+            if (!started)
+            {
+                started = true;
+                string root = Path.Combine(Path.GetTempPath(), "MyDirtyHoe-tests-" + System.Environment.ProcessId);
+                if (Directory.Exists(root)) { Directory.Delete(root, true); }
+                Host.Start(root);
+            }
+            Input.ReleaseAll();
+            UnityEngine.Frames.Run(100, 0.1f);
         }
 
         internal static void Frames(int count = 1)
