@@ -4,6 +4,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using BepInEx.Logging;
+using Logger = BepInEx.Logging.Logger;
 
 namespace BepInEx.Configuration
 {
@@ -30,11 +32,18 @@ namespace BepInEx.Configuration
 
         public string GetSerializedValue() => TomlTypeConverter.ConvertToString(BoxedValue, SettingType);
 
-        // Parses the text with the setting's converter; text that does not parse throws and
+        // Parses the text with the setting's converter; text that does not parse is logged and
         // leaves the value as it was.
         public void SetSerializedValue(string value)
         {
-            BoxedValue = TomlTypeConverter.ConvertToValue(value, SettingType);
+            try
+            {
+                BoxedValue = TomlTypeConverter.ConvertToValue(value, SettingType);
+            }
+            catch (Exception e)
+            {
+                Logger.Log(LogLevel.Warning, $"Config value of setting \"{Definition}\" could not be parsed and will be ignored. Reason: {e.Message}; Value: {value}");
+            }
         }
 
         protected T ClampValue<T>(T value)

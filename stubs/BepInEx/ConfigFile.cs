@@ -71,7 +71,7 @@ namespace BepInEx.Configuration
 
                 if (OrphanedEntries.TryGetValue(configDefinition, out var text))
                 {
-                    TrySetSerialized(entry, text);
+                    entry.SetSerializedValue(text);
                     OrphanedEntries.Remove(configDefinition);
                 }
 
@@ -116,7 +116,7 @@ namespace BepInEx.Configuration
                         try { definition = new ConfigDefinition(section, key); }
                         catch (ArgumentException) { continue; }
 
-                        if (Entries.TryGetValue(definition, out var entry)) TrySetSerialized(entry, value);
+                        if (Entries.TryGetValue(definition, out var entry)) entry.SetSerializedValue(value);
                         else OrphanedEntries[definition] = value;
                     }
                 }
@@ -165,18 +165,6 @@ namespace BepInEx.Configuration
                 string text = Encoding.UTF8.GetString(buffer.ToArray());
                 File.WriteAllText(ConfigFilePath, text, new UTF8Encoding(false));
                 LastFileText = text;
-            }
-        }
-
-        private void TrySetSerialized(ConfigEntryBase entry, string text)
-        {
-            try
-            {
-                entry.SetSerializedValue(text);
-            }
-            catch (Exception e)
-            {
-                Logger.Log(LogLevel.Warning, $"Config value of setting \"{entry.Definition}\" could not be parsed and will be ignored. Reason: {e.Message}; Value: {text}");
             }
         }
 

@@ -43,6 +43,7 @@ public static partial class StandInWorld
 
         GameObject gui = new GameObject("_GameGUI", typeof(RectTransform));
         gui.AddComponent<Canvas>();
+        ((RectTransform)gui.transform).sizeDelta = new Vector2(1920f, 1080f); // a root canvas spans the screen
         gui.AddComponent<Hud>();
         gui.AddComponent<MessageHud>();
         gui.AddComponent<Console>();
