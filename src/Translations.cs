@@ -90,7 +90,7 @@ namespace MyDirtyHoe
             // Used only as a log prefix and as the folder name under the config path.
             _mod = plugin.Info.Metadata.Name;
             using (var stream = plugin.GetType().Assembly.GetManifestResourceStream("translations/English.json"))
-                _builtIn = stream != null ? Parse(new StreamReader(stream).ReadToEnd()) : new Dictionary<string, string>();
+                _builtIn = stream != null ? Parse(new StreamReader(stream).ReadToEnd()) : LocalisedText.Localization.GetTranslations("English").ToDictionary(p => p.Key, p => p.Value);
             _folder = Path.Combine(Paths.ConfigPath, _mod, "Translations");
             try
             {
@@ -110,10 +110,12 @@ namespace MyDirtyHoe
             if (missing > 0)
                 Debug.LogWarning($"[{_mod}] {missing} English translation(s) missing from {_folder}, using the built-in text for them.");
             Watch();
-            // Load may run more than once; the flag keeps Apply from being subscribed twice.
+            // Load may run more than once; the flag keeps Apply from being subscribed twice. Jotunn
+            // puts the mods' words in again on its own, so the files are laid over them after it.
             if (!_hooked)
             {
                 Localization.OnLanguageChange += Apply;
+                Jotunn.Managers.LocalizationManager.OnLocalizationAdded += Apply;
                 _hooked = true;
             }
             Apply();
@@ -238,6 +240,7 @@ namespace MyDirtyHoe
             if (_hooked)
             {
                 Localization.OnLanguageChange -= Apply;
+                Jotunn.Managers.LocalizationManager.OnLocalizationAdded -= Apply;
                 _hooked = false;
             }
             // Unhooks every SettingChanged handler Fill added, so a setting change can no longer

@@ -1,7 +1,8 @@
 // Stand-in for Jotunn's LocalizationManager and CustomLocalization: each mod gets its own set of
 // translations by language; Jotunn puts them into the game's Localization (AddWord) for the
 // selected language, English where that language has none: at once when a word is added, again
-// when the language changes and when the game's scene wakes.
+// when the language changes and when the game's scene wakes, each time followed by
+// OnLocalizationAdded.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -80,6 +81,9 @@ namespace Jotunn.Managers
 
         private readonly List<CustomLocalization> _localizations = new List<CustomLocalization>();
 
+        // Fired after every mod's words have been put into the game again.
+        public static event Action OnLocalizationAdded;
+
         // The calling mod's own localization, made on first use.
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public CustomLocalization GetLocalization()
@@ -111,6 +115,7 @@ namespace Jotunn.Managers
                     Push(game, localization, token);
                 }
             }
+            OnLocalizationAdded?.Invoke();
         }
 
         internal void Apply(CustomLocalization localization, string token)
