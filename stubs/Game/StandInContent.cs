@@ -6,8 +6,8 @@
 //          sapling_turnip, Beech_Sapling, FirTree_Sapling).
 //   Stations: piece_workbench, piece_stonecutter.  The Player prefab.
 //   World objects: the rocks of RockBootstrap.PrefabNames (MineRock5 / MineRock / Destructible
-//          with a box mesh), Rock_destructible, Pickable_Stone, Beech1, FirTree, FirTree_log,
-//          stubbe, Bush01.  WaterLiquid (LiquidVolume).  The clutter prefabs of
+//          with a box mesh; Rock_3 and Rock_4 with the textured material rockformation1),
+//          Rock_destructible, Pickable_Stone, Beech1, FirTree, FirTree_log, stubbe, Bush01.  WaterLiquid (LiquidVolume).  The clutter prefabs of
 //          ClutterCatalog.PrefabNames (an InstanceRenderer each) for the ClutterSystem.
 //   Effects (TimedDestruction): vfx_Place_mud_road, sfx_build_hoe, vfx_Place_cultivate,
 //          sfx_build_cultivator, vfx_pickable_pick, sfx_pickable_pick, vfx_RockDestroyed,
@@ -323,6 +323,10 @@ public static partial class StandInContent
 
     public static void BuildRocks()
     {
+        // Rock_3 and Rock_4 share the game's rockformation1 material and its textures.
+        Material formation = NewMaterial("rockformation1");
+        formation.SetTexture("_MainTex", new Texture2D(4, 4) { name = "rockformation1_d" });
+        formation.SetTexture("_BumpMap", new Texture2D(4, 4) { name = "rockformation1_n" });
         foreach (var (name, kind, size) in new (string, string, Vector3)[]
         {
             ("Rock_7_meadows", "MineRock5", new Vector3(4f, 3f, 4f)),
@@ -355,6 +359,7 @@ public static partial class StandInContent
                 default: go.AddComponent<Destructible>().m_destroyedEffect = destroyed; break;
             }
             Model(go, size, "static_solid");
+            if (name == "Rock_3" || name == "Rock_4") go.GetComponentInChildren<MeshRenderer>().sharedMaterial = formation;
         }
     }
 
