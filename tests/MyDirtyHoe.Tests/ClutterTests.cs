@@ -8,21 +8,20 @@ namespace MyDirtyHoe.Tests
     /// A rested player for each test (every click of a tool costs stamina, and a tired click does
     /// nothing), whose selected piece is given back afterwards.
     /// </summary>
-    public abstract class RestedPlayer : System.IDisposable
+    public abstract class RestoresSelection : System.IDisposable
     {
         private readonly string selected;
 
-        protected RestedPlayer()
+        protected RestoresSelection()
         {
             World.Start();
-            while (World.Player.GetStamina() < World.Player.GetMaxStamina()) { World.Frames(25); }
             selected = World.Player.GetSelectedPiece()?.name;
         }
 
         public void Dispose() { World.Player.SelectPiece(selected); }
     }
 
-    public class ClutterTests : RestedPlayer
+    public class ClutterTests : RestoresSelection
     {
         // The painted patch nearest the point, or null when none stands within a metre.
         private static ClutterPatch PatchAt(float x, float z)

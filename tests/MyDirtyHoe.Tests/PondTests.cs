@@ -4,7 +4,7 @@ using Xunit;
 
 namespace MyDirtyHoe.Tests
 {
-    public class PondTests : RestedPlayer
+    public class PondTests : RestoresSelection
     {
         [Fact]
         public void PondDigsFillsGuardsItsGroundAndPutsItBackWhenRemoved()

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace MyDirtyHoe.Tests
 {
-    public class RockTests : RestedPlayer
+    public class RockTests : RestoresSelection
     {
         private static int Stone => World.Player.GetInventory().CountItems("$item_stone");
 
