@@ -8,7 +8,11 @@ using UnityEngine;
 string root = Path.Combine(Path.GetTempPath(), "MyDirtyHoe-example");
 Host.Start(root);
 Out.WriteLine("Config files: " + BepInEx.Paths.ConfigPath);
-Out.WriteLine("Patched game methods: " + System.Linq.Enumerable.Count(HarmonyLib.Harmony.GetAllPatchedMethods()));
+foreach (string guid in BepInEx.Bootstrap.Chainloader.PluginInfos.Keys)
+{
+    int patched = System.Linq.Enumerable.Count(HarmonyLib.Harmony.GetAllPatchedMethods(), method => HarmonyLib.Harmony.GetPatchInfo(method).Owners.Contains(guid));
+    Out.WriteLine(guid + ": " + patched + " game methods patched");
+}
 Out.WriteLine("Holding " + Player.m_localPlayer.RightItem?.m_dropPrefab?.name + ", " + Player.m_localPlayer.m_buildPieces?.m_pieces.Count + " pieces in its table");
 
 foreach (string command in args)
