@@ -78,6 +78,7 @@ namespace MyDirtyHoe
                 }
 
                 if (entry.Name.StartsWith("mm_place_pond_")) { PondWater.Setup(prefab); }
+                if (LandscapeScale.IsScalable(entry.Name)) { LandscapeScale.EnableScaleSync(prefab); }
                 if (entry.Name == PondFrog.PrefabName)
                 {
                     PondFrog.AddCollider(prefab);

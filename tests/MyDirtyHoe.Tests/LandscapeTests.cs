@@ -9,7 +9,7 @@ namespace MyDirtyHoe.Tests
     {
         public LandscapeTests() { World.Start(); }
 
-        private const string Rock = "mm_place_Rock_3";
+        private const string Stone = "mm_place_stone";
 
         private static int Stones() => World.Player.GetInventory().CountItems("$item_stone");
 
@@ -24,17 +24,17 @@ namespace MyDirtyHoe.Tests
         }
 
         [Fact]
-        public void ScaleKeysResizeTheGhostWithinMaxScaleAndThePlacedRockKeepsItCostsAndRefundsMore()
+        public void ScaleKeysResizeTheGhostWithinMaxScaleAndThePlacedStoneKeepsItCostsAndRefundsMore()
         {
             Vector3 point = StandInWorld.OnGround(60f, 60f);
             GameObject cutter = StandInWorld.Spawn("piece_stonecutter", StandInWorld.OnGround(56f, 68f));
             float max = MainConfig.maxScale.Value;
-            int cost = PrefabManager.Instance.GetPrefab(Rock).GetComponent<Piece>().m_resources.Single().m_amount;
+            int cost = PrefabManager.Instance.GetPrefab(Stone).GetComponent<Piece>().m_resources.Single().m_amount;
             try
             {
                 MainConfig.enableScaling.Value = true;
                 MainConfig.maxScale.Value = 1.2f;
-                World.Aim(Rock, point);
+                World.Aim(Stone, point);
                 // Three steps up stop at Max Scale, then X alone steps down.
                 for (int i = 0; i < 3; i++) { World.Tap(KeyCode.RightBracket); }
                 World.Tap(KeyCode.LeftBracket, KeyCode.LeftAlt);
@@ -43,9 +43,9 @@ namespace MyDirtyHoe.Tests
 
                 int stones = Stones();
                 World.Place();
-                Piece placed = PlacedAt(Rock, point);
+                Piece placed = PlacedAt(Stone, point);
                 Assert.Equal(ghost, placed.transform.localScale);
-                // Another peer builds the rock from its ZDO at the same size.
+                // Another peer builds the stone from its ZDO at the same size.
                 GameObject seen = ZNetScene.instance.CreateObject(placed.GetComponent<ZNetView>().GetZDO());
                 Assert.Equal(ghost, seen.transform.localScale);
                 Object.Destroy(seen);
