@@ -93,5 +93,30 @@ namespace MyDirtyHoe.Tests
             World.Place();
             Assert.Null(PatchAt(-60f, 50f));
         }
+
+        [Fact]
+        public void ClearForestryFromTheNextWorldRemovesTreesRocksAndPickablesInItsCircle()
+        {
+            try
+            {
+                // The setting takes effect the next time a world is loaded.
+                MainConfig.enableClearForestry.Value = true;
+                StandInWorld.Load();
+                World.Frames(5);
+                GameObject[] inside = new[] { "Beech1", "Rock_destructible", "Pickable_Stone" }
+                    .Select((name, i) => StandInWorld.Spawn(name, StandInWorld.OnGround(-70f + i, 80f))).ToArray();
+                GameObject outside = StandInWorld.Spawn("Beech1", StandInWorld.OnGround(-70f, 88f));
+
+                // Aimed at open ground beside them: the brush goes on the ground only.
+                World.Aim("mm_clear_forestry", StandInWorld.OnGround(-69f, 82f));
+                World.Place();
+                Assert.All(inside, go => Assert.True(go == null));
+                Assert.True(outside != null);
+            }
+            finally
+            {
+                MainConfig.enableClearForestry.Value = false;
+            }
+        }
     }
 }
