@@ -82,5 +82,31 @@ namespace MyDirtyHoe.Tests
                 for (int i = 0; i < 4; i++) { World.Tap(KeyCode.Minus); World.Frames(4); }
             }
         }
+
+        [Fact]
+        public void ScrollWithItsModifierResizesTheGhostAndShowsTheRadius()
+        {
+            World.Aim("mm_flatten", StandInWorld.OnGround(-50f, -50f));
+            Transform ghostOnly = World.Player.m_placementGhost.transform.Find("_GhostOnly");
+            // Without the Scroll ModKey the wheel stays the game's.
+            Input.SetScroll(1f);
+            World.Frames(1);
+            Assert.Equal(Vector3.one, ghostOnly.localScale);
+            try
+            {
+                Input.Hold(KeyCode.LeftAlt);
+                Input.SetScroll(1f);
+                World.Frames(1);
+                Assert.Equal("Radius: 2.3 m", World.LastMessage);
+                Assert.Equal(2.3f / 2f, ghostOnly.localScale.x, 3);
+            }
+            finally
+            {
+                Input.Hold(KeyCode.LeftAlt);
+                Input.SetScroll(-1f);
+                World.Frames(1);
+                Input.ReleaseAll();
+            }
+        }
     }
 }
