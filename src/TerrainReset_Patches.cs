@@ -44,7 +44,7 @@ namespace MyDirtyHoe
             return IsResetPiece(piece) && MyDirtyHoeMod.GetToolRadius() > 0f;
         }
 
-        /// <summary>The Tool Reset Radius, or with 0 the tool's own radius.</summary>
+        /// <summary>The Tool Reset Radius, or with 0 the tool's own radius (as resized).</summary>
         internal static float PieceRadius(Piece piece)
         {
             if (MyDirtyHoeMod.GetToolRadius() > 0f) { return MyDirtyHoeMod.GetToolRadius(); }
@@ -165,9 +165,7 @@ namespace MyDirtyHoe
 
                 if (MyDirtyHoeMod.GetToolModKey() != KeyCode.None && Input.GetKey(MyDirtyHoeMod.GetToolModKey()))
                 {
-                    float radius = MyDirtyHoeMod.GetToolRadius() > 0f ? MyDirtyHoeMod.GetToolRadius()
-                        : MyDirtyHoeMod.lastModdedRadius > 0f ? MyDirtyHoeMod.lastModdedRadius : Radius(op.m_settings);
-                    ResetTerrain(pos, radius, op.m_settings.m_square);
+                    ResetTerrain(pos, PieceRadius(piece), op.m_settings.m_square);
                     return false;
                 }
 
