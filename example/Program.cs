@@ -13,7 +13,10 @@ foreach (string guid in BepInEx.Bootstrap.Chainloader.PluginInfos.Keys)
     int patched = System.Linq.Enumerable.Count(HarmonyLib.Harmony.GetAllPatchedMethods(), method => HarmonyLib.Harmony.GetPatchInfo(method).Owners.Contains(guid));
     Out.WriteLine(guid + ": " + patched + " game methods patched");
 }
-Out.WriteLine("Holding " + Player.m_localPlayer.RightItem?.m_dropPrefab?.name + ", " + Player.m_localPlayer.m_buildPieces?.m_pieces.Count + " pieces in its table");
+ItemDrop.ItemData held = Player.m_localPlayer.RightItem;
+Out.WriteLine("Holding " + held?.m_dropPrefab?.name + " (" + held?.m_shared.m_attack.m_attackStamina + " stamina, "
+    + (held?.m_shared.m_useDurability == true ? held.m_shared.m_useDurabilityDrain : 0f) + " durability a use), "
+    + Player.m_localPlayer.m_buildPieces?.m_pieces.Count + " pieces in its table");
 
 foreach (string command in args)
 {

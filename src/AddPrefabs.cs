@@ -21,7 +21,7 @@ namespace MyDirtyHoe
 
         /// <summary>
         /// Each piece with its category and, with Enable Resource Costs on, the Stone it costs
-        /// (0: free). Paving pieces are also in MyDirtyHoeMod.UpdateHoeSettings.
+        /// (0: free). MyDirtyHoeMod.UpdateHoeSettings sets the paving pieces' station.
         /// </summary>
         private static readonly (string Name, string Category, int Stone)[] Pieces =
         {
@@ -48,8 +48,6 @@ namespace MyDirtyHoe
             ("mm_place_pond_02", "Landscaping", 10),
             ("mm_pond_frog", "Landscaping", 0),
         };
-
-        private static readonly string[] PavingPieces = { "mm_paved_smooth", "mm_paved_flatten", "mm_paint_paved", "mm_place_stone", "mm_place_rock_01", "mm_place_rock_02", "mm_place_pond_01", "mm_place_pond_02" };
 
         public static void LoadPrefabs()
         {
@@ -87,18 +85,10 @@ namespace MyDirtyHoe
                 }
 
                 PieceManager.Instance.AddPiece(new CustomPiece(prefab, true, config));
-                if (System.Array.IndexOf(PavingPieces, entry.Name) >= 0) { ApplyPavingStation(prefab); }
             }
 
-            // A world loads with the configured shapes, as UpdateHoeSettings sets them on a change.
-            MyDirtyHoeMod.Square = MainConfig.toolShape.Value != MainConfig.Shape.Circle;
-            foreach (string name in new[] { "mm_flatten", "mm_cultivate_flatten", "mm_paved_flatten" })
-            {
-                TerrainOp op = PrefabManager.Instance.GetPrefab(name)?.GetComponent<TerrainOp>();
-                if (op != null) { op.m_settings.m_square = MyDirtyHoeMod.Square; }
-            }
-            TerrainOp raise = PrefabManager.Instance.GetPrefab("mm_raise")?.GetComponent<TerrainOp>();
-            if (raise != null) { raise.m_settings.m_square = MainConfig.raiseShape.Value == MainConfig.Shape.Square; }
+            // A world loads with the configured shapes and stations, as a change sets them.
+            MyDirtyHoeMod.UpdateHoeSettings();
         }
 
         private static EffectList FirstPlaceEffect(string toolName)

@@ -24,6 +24,7 @@ namespace MyDirtyHoe
         private static readonly Dictionary<string, float> CustomRadius = new Dictionary<string, float>();
 
         private static GameObject _lines;
+        private static Material _material;
 
         /// <summary>Reads the six Farm Grid Settings into the grid's configuration.</summary>
         internal static void SetupConfigurations()
@@ -139,6 +140,7 @@ namespace MyDirtyHoe
                     {
                         float step = 360f / _snapAngles;
                         yaw = Mathf.Round(yaw / step) * step;
+                        ghost.rotation = Quaternion.Euler(0f, yaw, 0f);
                     }
                     axis = Quaternion.Euler(0f, yaw, 0f) * Vector3.forward;
                     DrawGrid(centre, axis, radius + _extraSpacing);
@@ -153,6 +155,7 @@ namespace MyDirtyHoe
             {
                 _lines = new GameObject("MyDirtyHoe_FarmGrid");
                 Object.DontDestroyOnLoad(_lines);
+                _material = RampPreview.CreateMaterial();
             }
             _lines.SetActive(true);
 
@@ -166,6 +169,7 @@ namespace MyDirtyHoe
                 if (i >= renderers.Length)
                 {
                     line.transform.SetParent(_lines.transform, false);
+                    line.sharedMaterial = _material;
                     line.widthMultiplier = 0.02f;
                     line.positionCount = 2;
                 }
@@ -184,7 +188,7 @@ namespace MyDirtyHoe
         [HarmonyPatch(typeof(Player), nameof(Player.TryPlacePiece))]
         private static class Player_TryPlacePiece_Patch
         {
-            private static bool Prefix(Player __instance, Piece piece, GameObject ___m_placementGhost, ref bool __result)
+            private static bool Prefix(Player __instance, GameObject ___m_placementGhost, ref bool __result)
             {
                 if (!Active(__instance, out Piece selected) || ___m_placementGhost == null) { return true; }
 

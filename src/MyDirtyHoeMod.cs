@@ -676,7 +676,7 @@ namespace MyDirtyHoe
             if (humanoid != null) { UpdateEquipmentStatusEffectsMethod?.Invoke(humanoid, null); }
         }
 
-        private static void UpdateHoeSettings()
+        internal static void UpdateHoeSettings()
         {
             // Any shape other than Circle counts as square.
             Square = MainConfig.toolShape.Value != MainConfig.Shape.Circle;

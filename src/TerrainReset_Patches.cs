@@ -49,18 +49,8 @@ namespace MyDirtyHoe
         {
             if (MyDirtyHoeMod.GetToolRadius() > 0f) { return MyDirtyHoeMod.GetToolRadius(); }
             TerrainOp op = piece != null ? piece.GetComponent<TerrainOp>() : null;
-            float radius = op != null ? Radius(op.m_settings) : 0f;
+            float radius = op != null ? op.GetRadius() : 0f;
             return MyDirtyHoeMod.lastModdedRadius > 0f ? MyDirtyHoeMod.lastModdedRadius : radius;
-        }
-
-        private static float Radius(TerrainOp.Settings s)
-        {
-            float radius = 0f;
-            if (s.m_level) { radius = Mathf.Max(radius, s.m_levelRadius); }
-            if (s.m_raise) { radius = Mathf.Max(radius, s.m_raiseRadius); }
-            if (s.m_smooth) { radius = Mathf.Max(radius, s.m_smoothRadius); }
-            if (s.m_paintCleared) { radius = Mathf.Max(radius, s.m_paintRadius); }
-            return radius;
         }
 
         /// <summary>The heightmaps whose square overlaps the square of radius around center.</summary>
@@ -198,7 +188,7 @@ namespace MyDirtyHoe
                 }
 
                 Vector3 center = __instance.transform.position;
-                float radius = Radius(__instance.m_settings);
+                float radius = __instance.GetRadius();
                 foreach (Heightmap heightmap in Touched(center, radius))
                 {
                     TerrainUndo.Record(__instance, heightmap.GetAndCreateTerrainCompiler(), center, radius);

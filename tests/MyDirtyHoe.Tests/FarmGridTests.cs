@@ -22,19 +22,25 @@ namespace MyDirtyHoe.Tests
             Vector3 first = StandInWorld.OnGround(0f, 60f);
             Vector3 beside = StandInWorld.OnGround(0.1f, 60.2f);
             Assert.True(StandInWorld.Give("CarrotSeeds", 5));
+            int snapAngles = MainConfig.farmGridSnapAngles.Value;
             try
             {
-                // No plant near: a new grid starts where the ghost is.
+                // No plant near: a new grid starts where the ghost is, turned to a Snap Angles direction.
+                MainConfig.farmGridSnapAngles.Value = 4;
+                World.Player.m_placeRotation = 1;
                 World.Aim("sapling_carrot", first);
                 Assert.Equal(0f, FlatDistance(Ghost, first), 3);
                 World.Place();
                 Assert.Equal(1, Planted());
+                Assert.Equal(0f, Object.FindObjectsByType<Plant>(FindObjectsSortMode.None).Single(plant => plant.gameObject != World.Player.m_placementGhost
+                    && FlatDistance(plant.transform.position, first) < 0.1f).transform.rotation.eulerAngles.y, 3);
 
                 // Next to it: snapped out to the carrot's grow radius (0.5) plus Extra Plant Spacing.
                 World.Aim("sapling_carrot", beside);
                 Assert.Equal(0.5f + MainConfig.farmGridPlantSpacing.Value, FlatDistance(Ghost, first), 3);
+                Assert.Equal(first.x, Ghost.x, 3);
                 // Grid Size 2: six lines each way bound the 5 by 5 squares.
-                Assert.Equal(12, Object.FindObjectsByType<LineRenderer>(FindObjectsSortMode.None).Count(line => line.transform.parent?.name == "MyDirtyHoe_FarmGrid"));
+                Assert.Equal(12, Object.FindObjectsByType<LineRenderer>(FindObjectsSortMode.None).Count(line => line.transform.parent?.name == "MyDirtyHoe_FarmGrid" && line.sharedMaterial != null));
                 World.Place();
                 Assert.Equal(2, Planted());
 
@@ -51,6 +57,8 @@ namespace MyDirtyHoe.Tests
             finally
             {
                 MainConfig.farmGridEnabled.Value = true;
+                MainConfig.farmGridSnapAngles.Value = snapAngles;
+                World.Player.m_placeRotation = 0;
                 World.Player.SelectPiece(selected);
                 World.Player.ClearAimPoint();
             }

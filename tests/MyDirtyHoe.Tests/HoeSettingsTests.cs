@@ -39,6 +39,19 @@ namespace MyDirtyHoe.Tests
             Assert.False(World.Player.GetSEMan().HaveStatusEffect(seHash));
             Assert.Equal(5f, held.m_shared.m_attack.m_attackStamina);
             Assert.Equal(1f, prefab.m_shared.m_useDurabilityDrain);
+
+            // With drain on, each use wears the held hoe.
+            float durability = held.m_durability;
+            World.Aim("mm_smooth", StandInWorld.OnGround(45f, 85f));
+            World.Place();
+            Assert.Equal(durability - 1f, held.m_durability);
+        }
+
+        [Fact]
+        public void StaminaUsageOffInTheFileBeforeStartLeavesTheHoeFreeOfStaminaAndDrainWearsIt()
+        {
+            string output = World.RunExample("[10 - Misc Settings]\nEnable Stamina Usage = false\n");
+            Assert.Contains("Holding DirtyHoe (0 stamina, 1 durability a use)", output);
         }
     }
 }

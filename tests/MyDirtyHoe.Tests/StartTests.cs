@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -50,20 +49,8 @@ namespace MyDirtyHoe.Tests
         public void DisabledModLeavesTheGameUnpatched()
         {
             // A second host, the example, started with "Enable Plugin" off in its config file.
-            string temp = Path.Combine(Path.GetTempPath(), "MyDirtyHoe-disabled-" + System.Environment.ProcessId);
-            string config = Path.Combine(temp, "MyDirtyHoe-example", "BepInEx", "config");
-            Directory.CreateDirectory(config);
-            File.WriteAllText(Path.Combine(config, MyDirtyHoeMod.PluginGUID + ".cfg"), "[1 - General Settings]\nEnable Plugin = false\n");
-            var start = new ProcessStartInfo("dotnet", Path.Combine(System.AppContext.BaseDirectory, "Example.dll")) { RedirectStandardOutput = true };
-            start.Environment["TMPDIR"] = temp;
-            using (Process host = Process.Start(start))
-            {
-                string output = host.StandardOutput.ReadToEnd();
-                host.WaitForExit();
-                Assert.Equal(0, host.ExitCode);
-                Assert.Contains(MyDirtyHoeMod.PluginGUID + ": 0 game methods patched", output);
-            }
-            Directory.Delete(temp, true);
+            string output = World.RunExample("[1 - General Settings]\nEnable Plugin = false\n");
+            Assert.Contains(MyDirtyHoeMod.PluginGUID + ": 0 game methods patched", output);
         }
     }
 }

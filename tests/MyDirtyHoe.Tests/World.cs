@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -79,5 +80,24 @@ namespace MyDirtyHoe.Tests
         }
 
         internal static string LastMessage => MessageHud.instance.LastMessage()?.m_text;
+
+        /// <summary>Runs the example, a second host, with this config file there before its start; returns what it printed.</summary>
+        internal static string RunExample(string config)
+        {
+            string temp = Path.Combine(Path.GetTempPath(), "MyDirtyHoe-second-" + System.Environment.ProcessId);
+            string folder = Path.Combine(temp, "MyDirtyHoe-example", "BepInEx", "config");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, MyDirtyHoeMod.PluginGUID + ".cfg"), config);
+            var start = new ProcessStartInfo("dotnet", Path.Combine(System.AppContext.BaseDirectory, "Example.dll")) { RedirectStandardOutput = true };
+            start.Environment["TMPDIR"] = temp;
+            using (Process host = Process.Start(start))
+            {
+                string output = host.StandardOutput.ReadToEnd();
+                host.WaitForExit();
+                Assert.Equal(0, host.ExitCode);
+                Directory.Delete(temp, true);
+                return output;
+            }
+        }
     }
 }
