@@ -37,9 +37,9 @@ namespace MyDirtyHoe
                 }
 
                 float raised = RaisedAt(___m_placementGhost.transform.position);
-                // Lowered ground is compared against the lower limit and raised ground against the
-                // upper one.
-                Show(raised, raised < 0f ? MyDirtyHoeMod.Min() : MyDirtyHoeMod.Max());
+                // Ground shown as lowered (under -0.05) is compared against the lower limit and the
+                // rest against the upper one.
+                Show(raised, Mathf.RoundToInt(raised * 10f) < 0 ? MyDirtyHoeMod.Min() : MyDirtyHoeMod.Max());
             }
         }
 

@@ -90,13 +90,13 @@ namespace MyDirtyHoe
                 if (_restoring || !ReferenceEquals(__instance, Player.m_localPlayer) || !IsHoeTable(___m_buildPieces))
                     return;
 
-                // The first setup for this player restores the saved piece; after that
+                // Setups for this player restore the saved piece until that succeeds; after that
                 // every selection is saved.
                 if (!ReferenceEquals(_restoredFor, __instance))
                 {
-                    _restoredFor = __instance;
                     if (!Restore(__instance, ___m_buildPieces))
                         return;
+                    _restoredFor = __instance;
                 }
                 Save(__instance, ___m_buildPieces);
             }

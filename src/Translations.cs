@@ -569,6 +569,9 @@ namespace MyDirtyHoe
             {
                 case 'n': return "\n";
                 case 't': return "\t";
+                case 'r': return "\r";
+                case 'b': return "\b";
+                case 'f': return "\f";
                 // Four hex digits make one UTF-16 unit, so a surrogate pair needs two escapes.
                 case 'u': return ((char)Convert.ToInt32(code.Substring(1), 16)).ToString();
                 default: return code; // \" \\ \/ as written
