@@ -130,8 +130,8 @@ namespace MyDirtyHoe
 			}
 			if (icon == null)
 			{
-				var builtIn = MyDirtyHoeMod.dirtyhoe.LoadAsset<GameObject>("mm_place_pond_01");
-				icon = builtIn != null ? builtIn.GetComponent<Piece>().m_icon : null;
+				var pond = MyDirtyHoeMod.dirtyhoe.LoadAsset<GameObject>("mm_place_pond_01");
+				icon = pond != null ? pond.GetComponent<Piece>().m_icon : null;
 			}
 			return icon;
 		}

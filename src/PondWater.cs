@@ -31,7 +31,7 @@ namespace MyDirtyHoe
         private const int StateNone = 0;
         private const int StatePlaced = 1;
         private const int StateDug = 2;
-        private const int UndoVersion = 1;        // byte[0] on UndoHash; bumped if the stored format changes
+        private const int UndoVersion = 1;        // first int of UndoHash's data; bumped if the stored format changes
         private static readonly int AddSnowId = Shader.PropertyToID("_AddSnow");
 
         private static readonly AccessTools.FieldRef<LiquidVolume, List<float>> Depths =
@@ -44,11 +44,11 @@ namespace MyDirtyHoe
         internal sealed class TerrainGuard
         {
             internal TerrainComp Comp;
-            internal readonly List<int> Heights = new List<int>();
+            internal readonly List<int> HeightIndices = new List<int>();
             internal readonly List<float> Levels = new List<float>();
             internal readonly List<float> Smooths = new List<float>();
             internal readonly List<bool> Modified = new List<bool>();
-            internal readonly List<int> Paints = new List<int>();
+            internal readonly List<int> PaintIndices = new List<int>();
             internal readonly List<Color> Colours = new List<Color>();
             internal readonly List<bool> Painted = new List<bool>();
         }
@@ -297,18 +297,18 @@ namespace MyDirtyHoe
             {
                 Object.DestroyImmediate(netView); // the prefab's own ZDO, not the structure's
             }
-            foreach (WearNTear ward in liquid.GetComponents<WearNTear>())
+            foreach (WearNTear wearNTear in liquid.GetComponents<WearNTear>())
             {
-                Object.DestroyImmediate(ward);
+                Object.DestroyImmediate(wearNTear);
             }
-            foreach (Piece stone in liquid.GetComponents<Piece>())
+            foreach (Piece piece in liquid.GetComponents<Piece>())
             {
-                Object.DestroyImmediate(stone);
+                Object.DestroyImmediate(piece);
             }
 
             // How far the water marker sits below the pivot, as a positive depth; zero if it sits
             // above.
-            float depth = Mathf.Max(0f, pondPrefab.transform.InverseTransformPoint(marker.position).y * -1f);
+            float depth = Mathf.Max(0f, -pondPrefab.transform.InverseTransformPoint(marker.position).y);
             LiquidVolume volume = liquid.GetComponent<LiquidVolume>();
             volume.m_liquidType = LiquidType.Water;
             volume.m_scale = 1f;
@@ -412,10 +412,10 @@ namespace MyDirtyHoe
             _marker = FindChild(transform, WaterMarkerName);
             _levelMarker = FindChild(transform, LevelMarkerName);
 
-            WearNTear ward = GetComponent<WearNTear>();
-            if (ward != null)
+            WearNTear wearNTear = GetComponent<WearNTear>();
+            if (wearNTear != null)
             {
-                ward.m_onDestroyed += RestoreTerrain;
+                wearNTear.m_onDestroyed += RestoreTerrain;
             }
         }
 
@@ -554,20 +554,20 @@ namespace MyDirtyHoe
             Vector3 at = transform.position;
             // The pivot-based line sits Freeboard under the pivot.
             float line = _levelMarker != null ? _levelMarker.position.y : transform.position.y - Freeboard;
-            float below = float.MaxValue;
+            float lowest = float.MaxValue;
             for (int i = 0; i < ProfileSteps; i++)
             {
-                float turn = i * Mathf.PI * 2f / ProfileSteps;
-                Vector3 outward = new Vector3(Mathf.Cos(turn), 0f, Mathf.Sin(turn));
+                float angle = i * Mathf.PI * 2f / ProfileSteps;
+                Vector3 outward = new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle));
                 Vector3 point = at + outward * InnerEdge(outward);
                 // Directions with no ground height are skipped; if none have one, the level is the
                 // marker line alone.
                 if (ZoneSystem.instance.GetGroundHeight(point, out float height))
                 {
-                    below = Mathf.Min(below, height);
+                    lowest = Mathf.Min(lowest, height);
                 }
             }
-            float level = Mathf.Min(line, below - Freeboard);
+            float level = Mathf.Min(line, lowest - Freeboard);
             // Never below the marker, the bottom of the dug bed.
             return Mathf.Max(level, _marker.position.y);
         }
@@ -635,7 +635,7 @@ namespace MyDirtyHoe
                 bool[] paintModified = Terrain_Comp.ModifiedPaint(comp);
                 Color[] paint = Terrain_Comp.PaintMask(comp);
                 int vertices = Terrain_Comp.Width(comp) + 1;
-                int half0 = heightmap.m_width / 2;
+                int halfCells = heightmap.m_width / 2;
 
                 // What this pass changes, for RestoreTerrain to put back when the pond is ripped up. Read
                 // before the change, so each entry holds what the vertex had.
@@ -654,14 +654,14 @@ namespace MyDirtyHoe
                 {
                     for (int x = Mathf.Max(x0, 0); x <= Mathf.Min(x1, vertices - 1); x++)
                     {
-                        Vector3 world = new Vector3(
-                            hp.x + (x - half0) * heightmap.m_scale - center.x,
+                        Vector3 offset = new Vector3(
+                            hp.x + (x - halfCells) * heightmap.m_scale - center.x,
                             0f,
-                            hp.z + (z - half0) * heightmap.m_scale - center.z);
-                        float edge = InnerEdge(world);
+                            hp.z + (z - halfCells) * heightmap.m_scale - center.z);
+                        float edge = InnerEdge(offset);
                         // A ratio to the inner edge in this direction, so 1 is the edge whatever
                         // the pond's shape.
-                        float across = Across(world) / edge;
+                        float across = Across(offset) / edge;
                         if (across > 1f)
                         {
                             continue;
@@ -711,11 +711,11 @@ namespace MyDirtyHoe
                         int index = z * vertices + x;
                         // Paint cells sit half a vertex off the height grid, hence the extra 0.5
                         // step on both axes.
-                        Vector3 world = new Vector3(
-                            hp.x + (x - half0 - 0.5f) * heightmap.m_scale - center.x,
+                        Vector3 offset = new Vector3(
+                            hp.x + (x - halfCells - 0.5f) * heightmap.m_scale - center.x,
                             0f,
-                            hp.z + (z - half0 - 0.5f) * heightmap.m_scale - center.z);
-                        if (Across(world) > InnerEdge(world) || index >= paint.Length)
+                            hp.z + (z - halfCells - 0.5f) * heightmap.m_scale - center.z);
+                        if (Across(offset) > InnerEdge(offset) || index >= paint.Length)
                         {
                             continue;
                         }
@@ -897,7 +897,7 @@ namespace MyDirtyHoe
             Vector3 hp = heightmap.transform.position;
             float reach = m_reach;
             int vertices = Terrain_Comp.Width(comp) + 1;
-            int half0 = heightmap.m_width / 2;
+            int halfCells = heightmap.m_width / 2;
             float[] level = Terrain_Comp.LevelDelta(comp);
             float[] smooth = Terrain_Comp.SmoothDelta(comp);
             bool[] modified = Terrain_Comp.ModifiedHeight(comp);
@@ -912,13 +912,13 @@ namespace MyDirtyHoe
             {
                 for (int x = Mathf.Max(x0, 0); x <= Mathf.Min(x1, vertices - 1); x++)
                 {
-                    Vector3 world = new Vector3(
-                        hp.x + (x - half0) * heightmap.m_scale - center.x,
+                    Vector3 offset = new Vector3(
+                        hp.x + (x - halfCells) * heightmap.m_scale - center.x,
                         0f,
-                        hp.z + (z - half0) * heightmap.m_scale - center.z);
+                        hp.z + (z - halfCells) * heightmap.m_scale - center.z);
                     // The guard covers the whole outer edge, wider than the dig, so the rim and
                     // the pond's own ground stay as dug.
-                    if (Across(world) > OuterEdge(world))
+                    if (Across(offset) > OuterEdge(offset))
                     {
                         continue;
                     }
@@ -929,7 +929,7 @@ namespace MyDirtyHoe
                     {
                         guard = new TerrainGuard { Comp = comp };
                     }
-                    guard.Heights.Add(index);
+                    guard.HeightIndices.Add(index);
                     guard.Levels.Add(level[index]);
                     guard.Smooths.Add(smooth[index]);
                     guard.Modified.Add(modified[index]);
@@ -945,11 +945,11 @@ namespace MyDirtyHoe
                 for (int x = Mathf.Max(x0, 0); x <= Mathf.Min(x1, vertices - 1); x++)
                 {
                     int index = z * vertices + x;
-                    Vector3 world = new Vector3(
-                        hp.x + (x - half0 - 0.5f) * heightmap.m_scale - center.x,
+                    Vector3 offset = new Vector3(
+                        hp.x + (x - halfCells - 0.5f) * heightmap.m_scale - center.x,
                         0f,
-                        hp.z + (z - half0 - 0.5f) * heightmap.m_scale - center.z);
-                    if (Across(world) > OuterEdge(world) || index >= paint.Length)
+                        hp.z + (z - halfCells - 0.5f) * heightmap.m_scale - center.z);
+                    if (Across(offset) > OuterEdge(offset) || index >= paint.Length)
                     {
                         continue;
                     }
@@ -957,7 +957,7 @@ namespace MyDirtyHoe
                     {
                         guard = new TerrainGuard { Comp = comp };
                     }
-                    guard.Paints.Add(index);
+                    guard.PaintIndices.Add(index);
                     guard.Colours.Add(paint[index]);
                     guard.Painted.Add(paintModified[index]);
                 }
@@ -984,9 +984,9 @@ namespace MyDirtyHoe
             float[] level = Terrain_Comp.LevelDelta(guard.Comp);
             float[] smooth = Terrain_Comp.SmoothDelta(guard.Comp);
             bool[] modified = Terrain_Comp.ModifiedHeight(guard.Comp);
-            for (int i = 0; i < guard.Heights.Count; i++)
+            for (int i = 0; i < guard.HeightIndices.Count; i++)
             {
-                int index = guard.Heights[i];
+                int index = guard.HeightIndices[i];
                 // Counted only when the operation changed a value; all guarded vertices are
                 // written back either way.
                 if (level[index] != guard.Levels[i] || smooth[index] != guard.Smooths[i] ||
@@ -1004,9 +1004,9 @@ namespace MyDirtyHoe
 
             Color[] paint = Terrain_Comp.PaintMask(guard.Comp);
             bool[] paintModified = Terrain_Comp.ModifiedPaint(guard.Comp);
-            for (int i = 0; i < guard.Paints.Count; i++)
+            for (int i = 0; i < guard.PaintIndices.Count; i++)
             {
-                int index = guard.Paints[i];
+                int index = guard.PaintIndices[i];
                 attempted |= paint[index] != guard.Colours[i] || paintModified[index] != guard.Painted[i];
                 paint[index] = guard.Colours[i];
                 paintModified[index] = guard.Painted[i];
@@ -1161,7 +1161,7 @@ namespace MyDirtyHoe
             private static void Prefix()
             {
                 ZRoutedRpc.instance?.Register(
-                    ProtectedRpc, new System.Action<long>(_ => ShowProtected()));
+                    ProtectedRpc, _ => ShowProtected());
             }
         }
 
@@ -1285,7 +1285,7 @@ namespace MyDirtyHoe
             List<Piece> pieces = new List<Piece>();
             // The radius reaches any pond whose outer edge could come within the gap; the extra 10
             // m leaves room for reach larger than this pond's.
-            Piece.GetAllPiecesInRadius(transform.position, m_reach * 2f + 1f + 10f, pieces);
+            Piece.GetAllPiecesInRadius(transform.position, m_reach * 2f + PondGap + 10f, pieces);
             foreach (Piece piece in pieces)
             {
                 PondWater other = piece.GetComponent<PondWater>();
@@ -1350,7 +1350,7 @@ namespace MyDirtyHoe
             if (collider.GetComponentInParent<Pickable>() != null)
             {
                 // Pickables are checked before pieces, so a pickable piece never blocks.
-                return null; // pickables don't block
+                return null;
             }
             Piece piece = collider.GetComponentInParent<Piece>();
             string prefab = Utils.GetPrefabName(
