@@ -15,9 +15,9 @@ namespace MyDirtyHoe
         private const string StationName = "piece_stonecutter";
 
         public static EffectList buildHoe;
-        public static EffectList buildCultivater;
+        public static EffectList buildCultivator;
         public static EffectList pickablePick;
-        public static EffectList pickableDestroy;
+        public static EffectList rockDestroy;
 
         /// <summary>
         /// Each piece with its category and, with Enable Resource Costs on, the Stone it costs
@@ -52,11 +52,11 @@ namespace MyDirtyHoe
         public static void LoadPrefabs()
         {
             buildHoe = FirstPlaceEffect("Hoe");
-            buildCultivater = FirstPlaceEffect("Cultivator");
+            buildCultivator = FirstPlaceEffect("Cultivator");
             Pickable pickable = PrefabManager.Instance.GetPrefab("Pickable_Stone")?.GetComponent<Pickable>();
             pickablePick = pickable != null ? pickable.m_pickEffector : null;
             Destructible destructible = PrefabManager.Instance.GetPrefab("Rock_destructible")?.GetComponent<Destructible>();
-            pickableDestroy = destructible != null ? destructible.m_destroyedEffect : null;
+            rockDestroy = destructible != null ? destructible.m_destroyedEffect : null;
 
             foreach (var entry in Pieces)
             {

@@ -258,8 +258,8 @@ internal static class ClutterBootstrap
         // Empty requirements make the brushes free to place.
         piece.m_resources = new Piece.Requirement[0];
 
-        if (AddPrefabs.buildCultivater != null) {
-            piece.m_placeEffect = AddPrefabs.buildCultivater;
+        if (AddPrefabs.buildCultivator != null) {
+            piece.m_placeEffect = AddPrefabs.buildCultivator;
         }
     }
 

@@ -177,7 +177,7 @@ internal static class ClutterCatalog
             result.Add(new ClutterMesh {
                 Mesh = renderer.m_mesh,
                 Material = MainConfig.hdTextures.Value
-                    ? HdTextures.Get(renderer.m_material, "assets/gameobject/hd/")
+                    ? HdTextures.Get(renderer.m_material, HdTextures.ClutterFolder)
                     : renderer.m_material,
                 Scale = scale,
                 Shadows = renderer.m_shadowCasting,

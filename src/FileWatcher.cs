@@ -62,7 +62,7 @@ namespace MyDirtyHoe
             {
                 // Any setup failure, such as an invalid path, is logged rather than thrown,
                 // leaving the folder unwatched.
-                Logger.LogError($"There was an issue loading Translation files!");
+                Logger.LogError("There was an issue loading Translation files!");
             }
         }
 

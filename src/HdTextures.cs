@@ -25,7 +25,7 @@ namespace MyDirtyHoe
                 { ("rockformation1", "_BumpMap"), "rocks_3_4_normal" },
             };
 
-        // The HD material of a vanilla one, and the other way, whatever else is wrong with them.
+        // Each vanilla material's HD copy; null when the bundle has no HD texture for it.
         private static readonly Dictionary<Material, Material> HdByVanilla = new Dictionary<Material, Material>();
         /// <summary>
         /// Lets a material already swapped be recognized, so Get never makes an HD copy of an HD

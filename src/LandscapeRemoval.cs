@@ -100,7 +100,7 @@ namespace MyDirtyHoe
                 // Ownership first, since only the owner can destroy the networked object.
                 nview.ClaimOwnership();
                 piece.DropResources(null);
-                (AddPrefabs.pickableDestroy ?? piece.m_placeEffect)
+                (AddPrefabs.rockDestroy ?? piece.m_placeEffect)
                     .Create(piece.transform.position, piece.transform.rotation, piece.transform, 1f, -1, player.GetZDOID());
                 ZNetScene.instance.Destroy(piece.gameObject);
             }

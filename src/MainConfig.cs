@@ -98,7 +98,7 @@ namespace MyDirtyHoe
         /// section. Names here must also be written without the number prefix, since both sides are
         /// compared after SectionName.
         /// </summary>
-        private static readonly System.Collections.Generic.Dictionary<string, string[]> OldSections = new System.Collections.Generic.Dictionary<string, string[]>();
+        private static readonly Dictionary<string, string[]> OldSections = new Dictionary<string, string[]>();
         /// <summary>
         /// Binds every setting and hooks its change handlers. It must finish binding before
         /// CarryOverOldSections runs, because only entries already bound can receive an old value;
@@ -329,12 +329,12 @@ namespace MyDirtyHoe
             // does not expose it publicly, so it is read by reflection. If the property is
             // missing, the ?. gives null; if it has another type, the as cast gives null. Either
             // way the method returns early below.
-            System.Collections.Generic.Dictionary<ConfigDefinition, string> orphaned;
+            Dictionary<ConfigDefinition, string> orphaned;
             try
             {
                 orphaned = typeof(ConfigFile)
                     .GetProperty("OrphanedEntries", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
-                    ?.GetValue(config) as System.Collections.Generic.Dictionary<ConfigDefinition, string>;
+                    ?.GetValue(config) as Dictionary<ConfigDefinition, string>;
             }
             catch (Exception e)
             {

@@ -148,7 +148,7 @@ namespace MyDirtyHoe
 
         public void Update()
         {
-            bool rampPlacing = RampTool.IsPlacing || RoadTool.IsPlacing;
+            bool toolPlacing = RampTool.IsPlacing || RoadTool.IsPlacing;
 
             if (MainConfig.modEnabled.Value)
             {
@@ -216,7 +216,7 @@ namespace MyDirtyHoe
             CheckHdHotkey();
 
             // Undo is checked before the scroll and step handlers because those return early.
-            CheckUndoHotkey(rampPlacing);
+            CheckUndoHotkey(toolPlacing);
 
             if (MainConfig.useScrollWheel.Value
                 && (MainConfig.scrollModKey.Value == KeyCode.None || Input.GetKey(MainConfig.scrollModKey.Value))
@@ -282,10 +282,10 @@ namespace MyDirtyHoe
         }
 
         // Undo hotkey; skipped while the ramp/road tool is placing.
-        private static void CheckUndoHotkey(bool rampPlacing)
+        private static void CheckUndoHotkey(bool toolPlacing)
         {
             KeyboardShortcut undoKey = MainConfig.undoHotKey.Value;
-            if (undoKey.MainKey == KeyCode.None || rampPlacing || !TerrainReset_Patches.CheckShortcutDown(undoKey)) { return; }
+            if (undoKey.MainKey == KeyCode.None || toolPlacing || !TerrainReset_Patches.CheckShortcutDown(undoKey)) { return; }
 
             // UndoLast returning false means the last edit can no longer be undone; the count
             // check comes first so an empty history gets its own message.
@@ -320,16 +320,16 @@ namespace MyDirtyHoe
         {
             Player player = Player.m_localPlayer;
             // Compared as Unity objects, so a destroyed player counts as changed.
-            if ((UnityEngine.Object)player != (UnityEngine.Object)deltasLoadedFor) { LoadDeltas(player); }
+            if (player != deltasLoadedFor) { LoadDeltas(player); }
 
             PieceTable pieceTable = BuildPiecesField.Invoke(player);
-            Piece selected = (UnityEngine.Object)pieceTable != (UnityEngine.Object)null ? pieceTable.GetSelectedPiece() : null;
-            string name = (UnityEngine.Object)selected != (UnityEngine.Object)null ? selected.gameObject.name : null;
+            Piece selected = pieceTable != null ? pieceTable.GetSelectedPiece() : null;
+            string name = selected != null ? selected.gameObject.name : null;
             GameObject ghost = PlacementGhostField.Invoke(player);
 
             // A new ghost for the same piece (it was rebuilt) still needs rescaling, so both name
             // and ghost are compared.
-            if (name == activePieceName && (UnityEngine.Object)ghost == (UnityEngine.Object)activeGhost) { return; }
+            if (name == activePieceName && ghost == activeGhost) { return; }
 
             if (name != activePieceName)
             {
@@ -415,7 +415,7 @@ namespace MyDirtyHoe
         {
             if (!Player.m_localPlayer) { return; }
             Transform ghostOnly = Traverse.Create(Player.m_localPlayer).Field("m_placementGhost").GetValue<GameObject>()?.transform.Find("_GhostOnly");
-            if ((UnityEngine.Object)ghostOnly != (UnityEngine.Object)null) { ghostOnly.localScale = Vector3.one; }
+            if (ghostOnly != null) { ghostOnly.localScale = Vector3.one; }
         }
 
         public static void LoadAssetBundle()
@@ -452,7 +452,7 @@ namespace MyDirtyHoe
 
         public static void LoadStatusEffect()
         {
-            _hoeStamina = new CustomStatusEffect((StatusEffect)dirtyhoe.LoadAsset<SE_Stats>("SE_Hoe_Stamina"), false);
+            _hoeStamina = new CustomStatusEffect(dirtyhoe.LoadAsset<SE_Stats>("SE_Hoe_Stamina"), false);
 
             ItemManager.Instance.AddStatusEffect(_hoeStamina);
         }
@@ -465,12 +465,12 @@ namespace MyDirtyHoe
 
         private void LoadHoeTable()
         {
-            PieceTableConfig PlantingTableConfig = new PieceTableConfig();
-            PlantingTableConfig.CanRemovePieces = true;
-            PlantingTableConfig.GuessUsage = false;
+            PieceTableConfig tableConfig = new PieceTableConfig();
+            tableConfig.CanRemovePieces = true;
+            tableConfig.GuessUsage = false;
 
-            CustomPieceTable DirtyHoeTable = new CustomPieceTable(dirtyhoe, "_DirtyHoePieceTable", PlantingTableConfig);
-            PieceManager.Instance.AddPieceTable(DirtyHoeTable);
+            CustomPieceTable hoeTable = new CustomPieceTable(dirtyhoe, "_DirtyHoePieceTable", tableConfig);
+            PieceManager.Instance.AddPieceTable(hoeTable);
 
             LoadHoeTool();
         }
@@ -478,7 +478,6 @@ namespace MyDirtyHoe
         private void LoadHoeTool()
         {
             GameObject DirtyHoe = dirtyhoe.LoadAsset<GameObject>("DirtyHoe");
-            GameObject Prefab = DirtyHoe;
             // fixReference lets Jotunn resolve the prefab's references to vanilla assets.
             bool fixReference = true;
             CustomItem ci;
@@ -488,7 +487,7 @@ namespace MyDirtyHoe
             config.RepairStation = "piece_workbench";
             config.MinStationLevel = 1;
             config.Requirements = new RequirementConfig[2] { new RequirementConfig() { Item = "Wood", Amount = 1, AmountPerLevel = 1 }, new RequirementConfig() { Item = "Stone", Amount = 1, AmountPerLevel = 1 } };
-            ci = new CustomItem(Prefab, fixReference, config);
+            ci = new CustomItem(DirtyHoe, fixReference, config);
 
             // Durability drain on use
             if (MainConfig.durabilityDrain.Value)
@@ -542,19 +541,19 @@ namespace MyDirtyHoe
                 return;
             }
 
-            TerrainOp component = selectedPiece?.gameObject.GetComponent<TerrainOp>();
+            TerrainOp terrainOp = selectedPiece.gameObject.GetComponent<TerrainOp>();
             // Only our own TerrainOp is resized; any other counts as absent.
-            if (!TerrainOP_Registry_Patches.IsOurs(component))
+            if (!TerrainOP_Registry_Patches.IsOurs(terrainOp))
             {
-                component = null;
+                terrainOp = null;
             }
-            ClutterBrush brushComponent = selectedPiece?.gameObject.GetComponent<ClutterBrush>();
-            if (component == null && brushComponent == null)
+            ClutterBrush brush = selectedPiece.gameObject.GetComponent<ClutterBrush>();
+            if (terrainOp == null && brush == null)
             {
                 return;
             }
 
-            float modifierMax = 0.0f;
+            float radius = 0.0f;
             // The step accumulates even when later clamped; the clamp below writes the bounded
             // value back.
             lastTotalDelta += delta;
@@ -563,37 +562,37 @@ namespace MyDirtyHoe
             // enabled operations, or the brush base radius. E.g. level 2 and paint 3 gives 3.
             if (lastOriginalRadius == 0)
             {
-                if (brushComponent != null)
+                if (brush != null)
                 {
-                    modifierMax = brushComponent.BaseRadius;
+                    radius = brush.BaseRadius;
                 }
-                if (component != null)
+                if (terrainOp != null)
                 {
-                    if (component.m_settings.m_level && modifierMax < component.m_settings.m_levelRadius)
+                    if (terrainOp.m_settings.m_level && radius < terrainOp.m_settings.m_levelRadius)
                     {
-                        modifierMax = component.m_settings.m_levelRadius;
+                        radius = terrainOp.m_settings.m_levelRadius;
                     }
-                    if (component.m_settings.m_raise && modifierMax < component.m_settings.m_raiseRadius)
+                    if (terrainOp.m_settings.m_raise && radius < terrainOp.m_settings.m_raiseRadius)
                     {
-                        modifierMax = component.m_settings.m_raiseRadius;
+                        radius = terrainOp.m_settings.m_raiseRadius;
                     }
-                    if (component.m_settings.m_smooth && modifierMax < component.m_settings.m_smoothRadius)
+                    if (terrainOp.m_settings.m_smooth && radius < terrainOp.m_settings.m_smoothRadius)
                     {
-                        modifierMax = component.m_settings.m_smoothRadius;
+                        radius = terrainOp.m_settings.m_smoothRadius;
                     }
-                    if (component.m_settings.m_paintCleared && modifierMax < component.m_settings.m_paintRadius)
+                    if (terrainOp.m_settings.m_paintCleared && radius < terrainOp.m_settings.m_paintRadius)
                     {
-                        modifierMax = component.m_settings.m_paintRadius;
+                        radius = terrainOp.m_settings.m_paintRadius;
                     }
                 }
-                lastOriginalRadius = modifierMax;
+                lastOriginalRadius = radius;
             }
 
-            if (brushComponent != null)
+            if (brush != null)
             {
                 // Keeps the brush between 0.5 and 20; with base 4 the offset stays in -3.5..16.
-                lastTotalDelta = Mathf.Clamp(lastTotalDelta, 0.5f - brushComponent.BaseRadius, 20f - brushComponent.BaseRadius);
-                modifierMax = brushComponent.CurrentRadius;
+                lastTotalDelta = Mathf.Clamp(lastTotalDelta, ClutterBrush.MinRadius - brush.BaseRadius, ClutterBrush.MaxRadius - brush.BaseRadius);
+                radius = brush.CurrentRadius;
             }
             else
             {
@@ -603,16 +602,16 @@ namespace MyDirtyHoe
                     // growing again starts right away.
                     lastTotalDelta = Mathf.Max(lastTotalDelta, -lastOriginalRadius);
                 }
-                modifierMax = Mathf.Max(lastOriginalRadius + lastTotalDelta, 0.0f);
+                radius = Mathf.Max(lastOriginalRadius + lastTotalDelta, 0.0f);
             }
 
             float previousModded = lastModdedRadius;
-            lastModdedRadius = modifierMax;
+            lastModdedRadius = radius;
 
             // Reports only a real change, so steps hitting a clamp stay silent.
-            if (delta != 0.0f && lastOriginalRadius > 0 && !Mathf.Approximately(previousModded, modifierMax))
+            if (delta != 0.0f && lastOriginalRadius > 0 && !Mathf.Approximately(previousModded, radius))
             {
-                Player.m_localPlayer.Message(MessageHud.MessageType.Center, RampText.Get("hoe_radius_changed", modifierMax.ToString("0.0")));
+                Player.m_localPlayer.Message(MessageHud.MessageType.Center, RampText.Get("hoe_radius_changed", radius.ToString("0.0")));
             }
 
             if (delta != 0.0f)
@@ -624,7 +623,7 @@ namespace MyDirtyHoe
             if (lastOriginalRadius > 0 && lastModdedRadius > 0)
             {
                 Transform ghostOnly = Traverse.Create(Player.m_localPlayer).Field("m_placementGhost").GetValue<GameObject>()?.transform.Find("_GhostOnly");
-                if ((UnityEngine.Object)ghostOnly != (UnityEngine.Object)null)
+                if (ghostOnly != null)
                 {
                     // Uniform ghost scale equals modded/base radius; base 3 enlarged to 4.5 scales
                     // by 1.5.
@@ -635,7 +634,7 @@ namespace MyDirtyHoe
 
         public static void OnMainConfigChanged(object obj, EventArgs args)
         {
-            if (!MainConfigChanged) { MainConfigChanged = true; }
+            MainConfigChanged = true;
 
             // Prefab settings are only pushed while the game scene is active.
             if ("main".Equals(SceneManager.GetActiveScene().name)) { UpdateHoeSettings(); }
@@ -682,24 +681,24 @@ namespace MyDirtyHoe
             Square = MainConfig.toolShape.Value != MainConfig.Shape.Circle;
 
             // update the prefabs with settings from MainConfig
-            string[] HoeTypes = new string[]
+            string[] flattenPrefabs = new string[]
             {
                 "mm_flatten",
                 "mm_cultivate_flatten",
                 "mm_paved_flatten",
             };
 
-            foreach (string hoeType in HoeTypes)
+            foreach (string prefabName in flattenPrefabs)
             {
-                TerrainOp component = PrefabManager.Instance.GetPrefab(hoeType)?.GetComponent<TerrainOp>();
-                if ((UnityEngine.Object)component != (UnityEngine.Object)null)
+                TerrainOp terrainOp = PrefabManager.Instance.GetPrefab(prefabName)?.GetComponent<TerrainOp>();
+                if (terrainOp != null)
                 {
-                    component.m_settings.m_square = Square;
+                    terrainOp.m_settings.m_square = Square;
                 }
             }
 
             TerrainOp raiseComponent = PrefabManager.Instance.GetPrefab("mm_raise")?.GetComponent<TerrainOp>();
-            if ((UnityEngine.Object)raiseComponent != (UnityEngine.Object)null)
+            if (raiseComponent != null)
             {
                 raiseComponent.m_settings.m_square = MainConfig.raiseShape.Value == MainConfig.Shape.Square;
             }

@@ -306,7 +306,7 @@ namespace MyDirtyHoe
             {
                 if (prefab != null && prefab.name.StartsWith(PiecePrefix, StringComparison.Ordinal))
                 {
-                    HdTextures.Apply(prefab, hd, "assets/gameobject/hd/rocks/");
+                    HdTextures.Apply(prefab, hd, HdTextures.RockFolder);
                 }
             }
 
@@ -317,7 +317,7 @@ namespace MyDirtyHoe
             {
                 if (Utils.GetPrefabName(piece.gameObject).StartsWith(PiecePrefix, StringComparison.Ordinal))
                 {
-                    HdTextures.Apply(piece.gameObject, hd, "assets/gameobject/hd/rocks/");
+                    HdTextures.Apply(piece.gameObject, hd, HdTextures.RockFolder);
                 }
             }
         }
@@ -431,7 +431,7 @@ namespace MyDirtyHoe
         private static void SetDestroyedEffect(GameObject prefab)
         {
             // If no effect is set, the clone keeps the vanilla destroyed effects.
-            EffectList effect = AddPrefabs.pickableDestroy;
+            EffectList effect = AddPrefabs.rockDestroy;
             if (effect == null)
             {
                 return;

@@ -1,6 +1,6 @@
 using HarmonyLib;
 
-// Travel bonus from nearby path pieces.
+// Travel bonus on paved and dirt-painted ground (RoadTravel.Bonus).
 namespace MyDirtyHoe.Patches
 {
     internal static class Road_Patches
