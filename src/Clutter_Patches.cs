@@ -209,7 +209,7 @@ namespace MyDirtyHoe
                 if (denied && Player.m_localPlayer != null)
                     Player.m_localPlayer.Message(MessageHud.MessageType.Center, "$msg_privatezone", 0, null, false);
                 // The effect plays even when some or all patches were denied.
-                piece.m_placeEffect.Create(pos, Quaternion.identity, null, 1f, -1, default(ZDOID));
+                piece.m_placeEffect.Create(pos, Quaternion.identity, null, 1f);
                 return false;
             }
 
@@ -220,7 +220,7 @@ namespace MyDirtyHoe
 
                 if (!ConsoleCommands.RemoveForestry.Clear(pos, brush.CurrentRadius, true) && Player.m_localPlayer != null)
                     Player.m_localPlayer.Message(MessageHud.MessageType.Center, "$msg_privatezone", 0, null, false);
-                piece.m_placeEffect.Create(pos, Quaternion.identity, null, 1f, -1, default(ZDOID));
+                piece.m_placeEffect.Create(pos, Quaternion.identity, null, 1f);
             }
         }
 

@@ -95,7 +95,7 @@ namespace MyDirtyHoe
             string text = rounded < 0
                 ? RampText.Get("hoe_height_lowered", (-rounded / 10f).ToString("F1"), Mathf.Abs(limit).ToString("0.#"))
                 : RampText.Get("hoe_height_raised", Signed(rounded / 10f, "F1"), Signed(limit, "0.#"));
-            MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, text, 0, null);
+            MessageHud.instance.ShowMessage(MessageHud.MessageType.Center, text);
         }
 
         private static string Signed(float value, string format)

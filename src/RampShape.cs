@@ -44,10 +44,10 @@ internal readonly struct RampShape : ITerrainPath
   {
     get
     {
-      GetBounds(out float a, out float b, out float c, out float d);
+      GetBounds(out float minX, out float maxX, out float minZ, out float maxZ);
       // The +1 per axis counts both edge columns. Example: a box spanning 0 to 4 by 0 to 2 gives 5
       // × 3 = 15.
-      return ((b - a) + 1f) * ((d - c) + 1f);
+      return ((maxX - minX) + 1f) * ((maxZ - minZ) + 1f);
     }
   }
 
@@ -86,7 +86,7 @@ internal readonly struct RampShape : ITerrainPath
   public float PaintWeight(float worldX, float worldZ)
   {
     ToLocal(worldX, worldZ, out float along, out float across);
-    return TerrainPath.Falloff(DistanceOutside(along, across), 1f);
+    return TerrainPath.Falloff(DistanceOutside(along, across), TerrainPath.PaintFeather);
   }
 
   // Points along the centre line every four metres, the end point, and the four outer corners.

@@ -96,7 +96,7 @@ namespace MyDirtyHoe
             // write in Apply, so the two must stay in step.
             float lower = MyDirtyHoeMod.Min();
             float upper = MyDirtyHoeMod.Max();
-            bool tooSteep = false;
+            bool tooHigh = false;
 
             foreach (Heightmap heightmap in Heightmap.GetAllHeightmaps())
             {
@@ -129,13 +129,13 @@ namespace MyDirtyHoe
                 // Existing deltas, so a height that would push the total delta
                 // out of its window is refused up front (rule 2).
                 TerrainComp compiler = TerrainComp.FindTerrainCompiler(center);
-                float[] vanilla = null;
+                float[] deltas = null;
                 float[] smooth = null;
                 // Without an initialised compiler the existing deltas are unknown. The check then
                 // counts only the new change, and Apply skips that heightmap.
                 if (compiler != null && Terrain_Comp.Initialized(compiler))
                 {
-                    vanilla = Terrain_Comp.LevelDelta(compiler);
+                    deltas = Terrain_Comp.LevelDelta(compiler);
                     smooth = Terrain_Comp.SmoothDelta(compiler);
                 }
 
@@ -172,18 +172,18 @@ namespace MyDirtyHoe
 
                         // The total delta this vertex would end up with: rule 2.
                         float delta = height - current;
-                        if (vanilla != null)
+                        if (deltas != null)
                         {
                             // The smooth delta is added too, because Apply folds it into the level
                             // delta.
-                            delta += vanilla[index] + smooth[index];
+                            delta += deltas[index] + smooth[index];
                         }
                         if (delta < lower - 0.001f || delta > upper + 0.001f)
                         {
                             // A vertex out of the window doesn't stop the walk, so the size limit
                             // can still report first. Only after every heightmap is the plan
                             // refused as too high.
-                            tooSteep = true;
+                            tooHigh = true;
                         }
 
                         edit.Vertices.Add(new RampVertex { X = vx, Y = vy, Height = height });
@@ -213,7 +213,7 @@ namespace MyDirtyHoe
                 }
             }
 
-            if (tooSteep)
+            if (tooHigh)
             {
                 plan.Reason = RampText.Get("ramp_err_height",
                     Mathf.Max(Mathf.Abs(lower), upper).ToString("F0"));

@@ -236,10 +236,10 @@ namespace MyDirtyHoe
                 return false;
             }
 
-            RampPlan preview = RampTerrain.BuildPlan(new RampShape(line.Start, line.End, 0f, MainConfig.rampShoulderWidth.Value));
-            if (!preview.IsValid)
+            RampPlan linePlan = RampTerrain.BuildPlan(new RampShape(line.Start, line.End, 0f, MainConfig.rampShoulderWidth.Value));
+            if (!linePlan.IsValid)
             {
-                reason = preview.Reason;
+                reason = linePlan.Reason;
                 return false;
             }
 
@@ -249,7 +249,7 @@ namespace MyDirtyHoe
         private static void UpdateWidthStage(Vector3 snapped, bool live)
         {
             RampPlan current = BuildWidthPlan(snapped, false);
-            preview?.ShowShape(current.Shape, current.IsValid & live);
+            preview?.ShowShape(current.Shape, current.IsValid && live);
         }
 
         // The width is twice the cursor's distance from the line, clamped to
@@ -323,7 +323,7 @@ namespace MyDirtyHoe
 
         private static void PlayPointEffect(Vector3 position)
         {
-            AddPrefabs.buildHoe?.Create(position, Quaternion.identity, null, 1f, -1, default(ZDOID));
+            AddPrefabs.buildHoe?.Create(position, Quaternion.identity, null, 1f);
         }
 
         private static void EnsurePreview()

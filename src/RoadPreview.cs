@@ -102,7 +102,7 @@ namespace MyDirtyHoe
                 poles[i].enabled = i < waypoints.Count;
                 if (i < waypoints.Count)
                 {
-                    SetLine(poles[i], color, new Vector3[] { waypoints[i], waypoints[i] + Vector3.up * PoleHeight });
+                    SetLine(poles[i], color, waypoints[i], waypoints[i] + Vector3.up * PoleHeight);
                 }
             }
 

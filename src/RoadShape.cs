@@ -79,8 +79,8 @@ namespace MyDirtyHoe
             {
                 // The height is from the middle sample by count. That is close to, but not
                 // exactly, the middle by distance.
-                Vector3 along = Points.Count > 0 ? Points[Points.Count / 2] : Vector3.zero;
-                return new Vector3((minX + maxX) * 0.5f, along.y, (minZ + maxZ) * 0.5f);
+                Vector3 middle = Points.Count > 0 ? Points[Points.Count / 2] : Vector3.zero;
+                return new Vector3((minX + maxX) * 0.5f, middle.y, (minZ + maxZ) * 0.5f);
             }
         }
         /// <summary>
@@ -180,14 +180,14 @@ namespace MyDirtyHoe
         ///     Catmull-Rom. Centripetal (alpha 1/2) has no overshoot and no knot crossings even when
         ///     consecutive waypoints are unevenly spaced.
         /// </summary>
-        private float AddSpan(IList<Vector3> w, int span)
+        private float AddSpan(IList<Vector3> waypoints, int span)
         {
-            Vector2 p1 = Flat2(w[span]);
-            Vector2 p2 = Flat2(w[span + 1]);
+            Vector2 p1 = Flat2(waypoints[span]);
+            Vector2 p2 = Flat2(waypoints[span + 1]);
             // The ghost mirrors the far neighbour through the end waypoint: p1 (0, 0) and p2 (4,
             // 0) give p0 (-4, 0).
-            Vector2 p0 = span > 0 ? Flat2(w[span - 1]) : 2f * p1 - p2;
-            Vector2 p3 = span + 2 < w.Count ? Flat2(w[span + 2]) : 2f * p2 - p1;
+            Vector2 p0 = span > 0 ? Flat2(waypoints[span - 1]) : 2f * p1 - p2;
+            Vector2 p3 = span + 2 < waypoints.Count ? Flat2(waypoints[span + 2]) : 2f * p2 - p1;
 
             // About 1.25 samples per Step of chord, and at least one: a 10 m chord gives 13 steps
             // and 14 samples.
@@ -210,8 +210,8 @@ namespace MyDirtyHoe
                 // Height runs linearly with the distance walked along this span's curve. A span
                 // with no flat length keeps its start height.
                 float elevation = curveLength > 0.0001f
-                    ? Mathf.Lerp(w[span].y, w[span + 1].y, walked / curveLength)
-                    : w[span].y;
+                    ? Mathf.Lerp(waypoints[span].y, waypoints[span + 1].y, walked / curveLength)
+                    : waypoints[span].y;
                 Points.Add(new Vector3(curve[i].x, elevation, curve[i].y));
             }
             // The curve runs from p1 to p2, so this flat length is never shorter than the chord.

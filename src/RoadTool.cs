@@ -87,8 +87,8 @@ namespace MyDirtyHoe
             Player player = Player.m_localPlayer;
             // Any piece other than the road piece, or leaving place mode, ends drawing and drops
             // the waypoints.
-            bool isRampMode = IsRoadPiece(player != null && player.InPlaceMode() ? player.GetSelectedPiece() : null);
-            if (!isRampMode)
+            bool selected = IsRoadPiece(player != null && player.InPlaceMode() ? player.GetSelectedPiece() : null);
+            if (!selected)
             {
                 if (active)
                     Deactivate();
@@ -111,7 +111,7 @@ namespace MyDirtyHoe
 
             // While the ghost is hidden the last cursor cell stays shown, but never as a valid placement.
             Vector3 cursor;
-            bool dialogClosed = true;
+            bool live = true;
             if (TryGetCursor(player, out cursor))
             {
                 lastCursor = cursor;
@@ -120,7 +120,7 @@ namespace MyDirtyHoe
             else if (hasCursor)
             {
                 cursor = lastCursor;
-                dialogClosed = false;
+                live = false;
             }
             else
             {
@@ -136,11 +136,10 @@ namespace MyDirtyHoe
                 // Planned refills the shared tentative list, which is the same list passed to the
                 // preview below.
                 shown = MakeShape(Planned(cursor));
-                string ignored;
                 // A lone point is never checked, because it has no line to fail.
-                shownValid = tentative.Count < 2 || CheckLine(shown, out ignored);
+                shownValid = tentative.Count < 2 || CheckLine(shown, out _);
             }
-            preview?.Show(shown, tentative, shownValid && dialogClosed, IsBuildClick(cursor));
+            preview?.Show(shown, tentative, shownValid && live, IsBuildClick(cursor));
         }
 
         /// <summary>
@@ -152,7 +151,7 @@ namespace MyDirtyHoe
             Vector3 cursor;
             if (!TryGetCursor(player, out cursor))
             {
-                player.Message(MessageHud.MessageType.Center, RampText.Get("ramp_err_terrain"), 0, null);
+                player.Message(MessageHud.MessageType.Center, RampText.Get("ramp_err_terrain"));
                 return false;
             }
 
@@ -164,7 +163,7 @@ namespace MyDirtyHoe
             // A click on the only waypoint so far cannot build yet, and says so.
             if (waypoints.Count > 0 && RoadShape.Flat(waypoints[waypoints.Count - 1], cursor) < BuildDistance)
             {
-                player.Message(MessageHud.MessageType.Center, RampText.Get("road_err_need_two"), 0, null);
+                player.Message(MessageHud.MessageType.Center, RampText.Get("road_err_need_two"));
                 return false;
             }
 
@@ -176,7 +175,7 @@ namespace MyDirtyHoe
                 : "$msg_invalidplacement";
             if (blocker != null)
             {
-                player.Message(MessageHud.MessageType.Center, blocker, 0, null);
+                player.Message(MessageHud.MessageType.Center, blocker);
                 return false;
             }
 
@@ -186,7 +185,7 @@ namespace MyDirtyHoe
             // new span.
             if (waypoints.Count > 0 && !CheckLine(MakeShape(Planned(cursor)), out reason))
             {
-                player.Message(MessageHud.MessageType.Center, reason, 0, null);
+                player.Message(MessageHud.MessageType.Center, reason);
                 return false;
             }
 
@@ -194,7 +193,7 @@ namespace MyDirtyHoe
             version++;
             PlayPointEffect(cursor);
             player.Message(MessageHud.MessageType.TopLeft,
-                RampText.Get("road_point_set", waypoints.Count), 0, null);
+                RampText.Get("road_point_set", waypoints.Count));
             // Adding a point never counts as a build.
             return false;
         }
@@ -207,15 +206,14 @@ namespace MyDirtyHoe
             RampPlan plan = RampTerrain.BuildPlan(shape, MainConfig.roadPaint.Value, "road_err_size");
             if (!plan.IsValid)
             {
-                player.Message(MessageHud.MessageType.Center, plan.Reason, 0, null);
+                player.Message(MessageHud.MessageType.Center, plan.Reason);
                 return false;
             }
 
-            // Every stretch of the strip must be within the player's reach.
-            string reachReason;
-            if (!RampTerrain.CheckAccess(shape, out reachReason))
+            // Every stretch of the strip must be outside private and no-build areas.
+            if (!RampTerrain.CheckAccess(shape, out string accessReason))
             {
-                player.Message(MessageHud.MessageType.Center, reachReason, 0, null);
+                player.Message(MessageHud.MessageType.Center, accessReason);
                 return false;
             }
 
@@ -223,7 +221,7 @@ namespace MyDirtyHoe
             // another try.
             RampTerrain.Apply(plan);
             PlayPointEffect(at);
-            player.Message(MessageHud.MessageType.TopLeft, RampText.Get("road_built"), 0, null);
+            player.Message(MessageHud.MessageType.TopLeft, RampText.Get("road_built"));
             ResetPoints();
             return true;
         }
@@ -262,7 +260,7 @@ namespace MyDirtyHoe
             float maxSlope = MainConfig.rampMaxSlope.Value;
             // The checks run in this order and the first failure's reason is returned, so a line
             // under 2 m is rejected before slope or size are looked at.
-            if (shape.Length < 2f)
+            if (shape.Length < RampTerrain.MinLength)
             {
                 reason = RampText.Get("ramp_err_short");
                 return false;
@@ -311,7 +309,7 @@ namespace MyDirtyHoe
             waypoints.RemoveAt(waypoints.Count - 1);
             version++;
             player.Message(MessageHud.MessageType.TopLeft,
-                RampText.Get("road_point_removed", waypoints.Count), 0, null);
+                RampText.Get("road_point_removed", waypoints.Count));
         }
 
         private static void HandleScroll(Player player)
@@ -328,7 +326,7 @@ namespace MyDirtyHoe
                 int count = Enum.GetValues(typeof(MainConfig.RampPaint)).Length;
                 int direction = scroll > 0f ? 1 : -1;
                 // Adding count before the modulo sends a step down from 0 to the last paint: with
-                // 4 paints, (0 - 1 + 4) % 4 = 3.
+                // 5 paints, (0 - 1 + 5) % 5 = 4.
                 int next = ((int) MainConfig.roadPaint.Value + direction + count) % count;
                 MainConfig.roadPaint.Value = (MainConfig.RampPaint) next;
                 player.Message(MessageHud.MessageType.Center,
