@@ -75,7 +75,7 @@ namespace MyDirtyHoe
                     config.Requirements = new RequirementConfig[] { new RequirementConfig() { Item = "Stone", Amount = entry.Stone, Recover = true } };
                 }
 
-                if (entry.Name.StartsWith("mm_place_pond_")) { PondWater.Setup(prefab); }
+                if (entry.Name.StartsWith(PondWater.PiecePrefix)) { PondWater.Setup(prefab); }
                 if (LandscapeScale.IsScalable(entry.Name)) { LandscapeScale.EnableScaleSync(prefab); }
                 if (entry.Name == PondFrog.PrefabName)
                 {

@@ -96,7 +96,7 @@ namespace MyDirtyHoe
 
                 TerrainOp.Settings settings = op.m_settings;
                 // Flatten can use either shape; the configured tool shape decides.
-                if ((settings.m_level) && MainConfig.toolShape.Value != MainConfig.Shape.Circle)
+                if (settings.m_level && MainConfig.toolShape.Value != MainConfig.Shape.Circle)
                 {
                     square = true;
                     return Mathf.Max(settings.m_levelRadius + MyDirtyHoeMod.lastTotalDelta, 0f);
@@ -158,14 +158,14 @@ namespace MyDirtyHoe
             SampleHeights(midX - reach * scale, midZ - reach * scale, scale, points, pos.y);
 
             // Interior lines along both axes; the border covers the outer rows.
-            int rings = points - 2;
+            int interiorLines = points - 2;
             // Interior lines serve both axes, so twice as many lines as interior rows; a reach of
             // 0 gives no interior lines.
-            EnsureGridLines(rings * 2, points);
-            for (int i = 0; i < rings; i++)
+            EnsureGridLines(interiorLines * 2, points);
+            for (int i = 0; i < interiorLines; i++)
             {
                 LineRenderer gx = _gridLines[i];
-                LineRenderer gz = _gridLines[rings + i];
+                LineRenderer gz = _gridLines[interiorLines + i];
                 for (int p = 0; p < points; p++)
                 {
                     gx.SetPosition(p, Point(midX, midZ, scale, reach, p, i + 1, points));
@@ -293,9 +293,9 @@ namespace MyDirtyHoe
 
             for (int i = 0; i < _gridLines.Count; i++)
             {
-                bool serve = i < count;
-                _gridLines[i].enabled = serve;
-                if (serve)
+                bool inUse = i < count;
+                _gridLines[i].enabled = inUse;
+                if (inUse)
                     _gridLines[i].positionCount = points;
             }
         }

@@ -1,14 +1,11 @@
 using HarmonyLib;
 using System.Collections.Generic;
 using System.Reflection.Emit;
-using static MyDirtyHoe.MyDirtyHoeMod;
 
 namespace MyDirtyHoe
 {
     internal class Heightmap_Patches
     {
-        public Heightmap_Patches() { }
-
         [HarmonyPatch(typeof(TerrainComp))]
         static class Heightmap_Patch
         {
@@ -23,12 +20,12 @@ namespace MyDirtyHoe
                     // configured limit, so the widened range is read at run time.
                     if (instruction.Is(OpCodes.Ldc_R4, -8f))
                     {
-                        yield return new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(MyDirtyHoeMod), "Min", null, null));
+                        yield return new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(MyDirtyHoeMod), "Min"));
                         continue;
                     }
                     else if (instruction.Is(OpCodes.Ldc_R4, 8f))
                     {
-                         yield return new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(MyDirtyHoeMod), "Max", null, null));
+                         yield return new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(MyDirtyHoeMod), "Max"));
                         continue;
                     }
 
@@ -45,12 +42,12 @@ namespace MyDirtyHoe
                 {
                     if (instruction.Is(OpCodes.Ldc_R4, -8f))
                     {
-                        yield return new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(MyDirtyHoeMod), "Min", null, null));
+                        yield return new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(MyDirtyHoeMod), "Min"));
                         continue;
                     }
                     else if (instruction.Is(OpCodes.Ldc_R4, 8f))
                     {
-                        yield return new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(MyDirtyHoeMod), "Max", null, null));
+                        yield return new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(MyDirtyHoeMod), "Max"));
                         continue;
                     }
 
@@ -63,13 +60,13 @@ namespace MyDirtyHoe
             [HarmonyPatch(typeof(TerrainComp), "ApplyToHeightmap")]
             public static IEnumerable<CodeInstruction> TerrainCompApplyToHeightmapTranspiler(IEnumerable<CodeInstruction> instructions)
             {
-                int _minCount = 0;
+                int plusEightCount = 0;
                 foreach (var instruction in instructions)
                 {
                     // Only the -8 lower bound becomes Min.
                     if (instruction.Is(OpCodes.Ldc_R4, -8f))
                     {
-                        yield return new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(MyDirtyHoeMod), "Min", null, null));
+                        yield return new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(MyDirtyHoeMod), "Min"));
                         continue;
                     }
                     else if (instruction.Is(OpCodes.Ldc_R4, 8f))
@@ -77,15 +74,15 @@ namespace MyDirtyHoe
                         // The first +8 in this method is replaced with MinAbs and every later one
                         // with Max, so the order of the literals in the patched method decides
                         // which limit each gets.
-                        if (_minCount == 0) 
+                        if (plusEightCount == 0) 
                         {
-                            yield return new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(MyDirtyHoeMod), "MinAbs", null, null));
+                            yield return new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(MyDirtyHoeMod), "MinAbs"));
                         }
                         else
                         {
-                            yield return new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(MyDirtyHoeMod), "Max", null, null));
+                            yield return new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(MyDirtyHoeMod), "Max"));
                         }
-                        _minCount++;
+                        plusEightCount++;
                         continue;
                     }
 

@@ -46,17 +46,17 @@ namespace MyDirtyHoe
             // each frame.
             if (target == _highlighted)
                 return;
-            var material = MaterialMan.instance;
-            if (_highlighted != null && material != null)
+            var materialMan = MaterialMan.instance;
+            if (_highlighted != null && materialMan != null)
             {
-                material.ResetValue(_highlighted, MainColor);
-                material.ResetValue(_highlighted, EmissionColor);
+                materialMan.ResetValue(_highlighted, MainColor);
+                materialMan.ResetValue(_highlighted, EmissionColor);
             }
             _highlighted = target;
-            if (target != null && material != null)
+            if (target != null && materialMan != null)
             {
-                material.SetValue(target, EmissionColor, HighlightColor * 0.4f);
-                material.SetValue(target, MainColor, HighlightColor);
+                materialMan.SetValue(target, EmissionColor, HighlightColor * 0.4f);
+                materialMan.SetValue(target, MainColor, HighlightColor);
             }
         }
 
@@ -65,7 +65,7 @@ namespace MyDirtyHoe
         {
             var name = Utils.GetPrefabName(piece.gameObject);
             // Matches on the prefab name, so clones of these prefabs count too.
-            return name.StartsWith("mm_place_") || name == "mm_pond_frog";
+            return name.StartsWith("mm_place_") || name == PondFrog.PrefabName;
         }
 
         private static void Remove(Player player, Piece piece, EffectList removeEffects)

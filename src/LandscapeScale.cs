@@ -11,7 +11,7 @@ internal static class LandscapeScale
   internal static bool IsScalable(string prefabName) =>
     prefabName is not null &&
     prefabName.StartsWith("mm_place_", System.StringComparison.Ordinal) &&
-    !prefabName.StartsWith("mm_place_pond_", System.StringComparison.Ordinal);
+    !prefabName.StartsWith(PondWater.PiecePrefix, System.StringComparison.Ordinal);
 
   // Lets ZNetView sync the initial scale of the spawned piece.
   internal static void EnableScaleSync(GameObject prefab)
@@ -65,7 +65,7 @@ internal static class LandscapeScale
     if (MainConfig.scaleResetKey.Value != KeyCode.None && Input.GetKeyDown(MainConfig.scaleResetKey.Value))
     {
       Scales.Remove(pieceName);
-      player.Message(MessageHud.MessageType.Center, MyDirtyHoe.RampText.Get("hoe_scale_reset"));
+      player.Message(MessageHud.MessageType.Center, RampText.Get("hoe_scale_reset"));
       return;
     }
 
@@ -75,7 +75,7 @@ internal static class LandscapeScale
       Vector3 scale = Adjust(CurrentScale(pieceName), direction);
       Scales[pieceName] = scale;
       player.Message(MessageHud.MessageType.Center,
-        MyDirtyHoe.RampText.Get("hoe_scale_changed", scale.x.ToString("0.##"), scale.y.ToString("0.##"), scale.z.ToString("0.##")));
+        RampText.Get("hoe_scale_changed", scale.x.ToString("0.##"), scale.y.ToString("0.##"), scale.z.ToString("0.##")));
     }
   }
 
@@ -200,13 +200,13 @@ internal static class LandscapeScale
     // Down divides by the same factor, so one step up then one down returns to the start. Example:
     // step 0.1 gives 1.1 and 1/1.1.
     float factor = direction > 0 ? 1f + MainConfig.scaleStep.Value : 1f / (1f + MainConfig.scaleStep.Value);
-    bool keepX = IsHeld(MainConfig.scaleXModifier.Value);
-    bool keepY = IsHeld(MainConfig.scaleYModifier.Value);
+    bool xModifierHeld = IsHeld(MainConfig.scaleXModifier.Value);
+    bool yModifierHeld = IsHeld(MainConfig.scaleYModifier.Value);
 
     // Both modifiers change only Z, one modifier only its own axis, none all three.
-    if (keepX && keepY) scale.z = Clamp(scale.z * factor);
-    else if (keepX) scale.x = Clamp(scale.x * factor);
-    else if (keepY) scale.y = Clamp(scale.y * factor);
+    if (xModifierHeld && yModifierHeld) scale.z = Clamp(scale.z * factor);
+    else if (xModifierHeld) scale.x = Clamp(scale.x * factor);
+    else if (yModifierHeld) scale.y = Clamp(scale.y * factor);
     else scale = new Vector3(Clamp(scale.x * factor), Clamp(scale.y * factor), Clamp(scale.z * factor));
     return scale;
   }
@@ -258,7 +258,7 @@ internal static class LandscapeScale
 
   // The scale and cost adjustment of the piece Player.PlacePiece is creating; set only
   // for the duration of that call.
-  private static System.ValueTuple<Vector3, int>? _placing;
+  private static (Vector3, int)? _placing;
   private static readonly int CostAdjustHash = "mdh_cost_adjust".GetStableHashCode();
 
   [HarmonyPatch(typeof(Player), nameof(Player.PlacePiece))]

@@ -59,7 +59,7 @@ namespace MyDirtyHoe
         {
             Heightmap hmap = Heightmap.FindHeightmap(position);
             TerrainComp comp = hmap != null ? TerrainComp.FindTerrainCompiler(hmap.transform.position) : null;
-            if (comp == null || !Terrain_Comp.Initialized.Invoke(comp))
+            if (comp == null || !Terrain_Comp.Initialized(comp))
                 return 0f;
 
             hmap.WorldToVertex(position, out int x, out int y);
@@ -72,7 +72,7 @@ namespace MyDirtyHoe
 
             int index = y * size + x;
             return Mathf.Clamp(
-                Terrain_Comp.LevelDelta.Invoke(comp)[index] + Terrain_Comp.SmoothDelta.Invoke(comp)[index],
+                Terrain_Comp.LevelDelta(comp)[index] + Terrain_Comp.SmoothDelta(comp)[index],
                 MyDirtyHoeMod.Min(), MyDirtyHoeMod.Max());
         }
 

@@ -148,8 +148,8 @@ namespace MyDirtyHoe
             return region;
         }
 
-        // Puts every vertex back to where the last edit found it. Nothing beyond the circle
-        // was touched when recording, so the rest is left as it is.
+        // Puts every vertex back to where the last edit found it. Nothing outside the recorded
+        // window was saved, so the rest is left as it is.
         internal static bool UndoLast()
         {
             Change change = history.Last == null ? null : history.Last.Value;
@@ -188,11 +188,11 @@ namespace MyDirtyHoe
                 }
 
                 // Pond water state is captured before the restore and checked after it.
-                PondWater.TerrainGuard restore = PondWater.Guard(comp);
+                PondWater.TerrainGuard guard = PondWater.Guard(comp);
 
                 Copy(comp, change.Regions[i], true);
 
-                if (PondWater.Restore(restore))
+                if (PondWater.Restore(guard))
                 {
                     PondWater.ShowProtected();
                 }

@@ -1,4 +1,3 @@
-using BepInEx.Configuration;
 using HarmonyLib;
 using System;
 using UnityEngine;
@@ -15,20 +14,20 @@ namespace MyDirtyHoe
         /// Each FieldRef gives a ref to the private field on a given instance, so it can be both
         /// read and assigned.
         /// </summary>
-        internal static readonly HarmonyLib.AccessTools.FieldRef<TerrainComp, bool> Initialized = HarmonyLib.AccessTools.FieldRefAccess<TerrainComp, bool>("m_initialized");
-        internal static readonly HarmonyLib.AccessTools.FieldRef<TerrainComp, int> Width = HarmonyLib.AccessTools.FieldRefAccess<TerrainComp, int>("m_width");
-        internal static readonly HarmonyLib.AccessTools.FieldRef<TerrainComp, bool[]> ModifiedHeight = HarmonyLib.AccessTools.FieldRefAccess<TerrainComp, bool[]>("m_modifiedHeight");
-        internal static readonly HarmonyLib.AccessTools.FieldRef<TerrainComp, float[]> LevelDelta = HarmonyLib.AccessTools.FieldRefAccess<TerrainComp, float[]>("m_levelDelta");
-        internal static readonly HarmonyLib.AccessTools.FieldRef<TerrainComp, float[]> SmoothDelta = HarmonyLib.AccessTools.FieldRefAccess<TerrainComp, float[]>("m_smoothDelta");
-        internal static readonly HarmonyLib.AccessTools.FieldRef<TerrainComp, bool[]> ModifiedPaint = HarmonyLib.AccessTools.FieldRefAccess<TerrainComp, bool[]>("m_modifiedPaint");
-        internal static readonly HarmonyLib.AccessTools.FieldRef<TerrainComp, Color[]> PaintMask = HarmonyLib.AccessTools.FieldRefAccess<TerrainComp, Color[]>("m_paintMask");
-        internal static readonly HarmonyLib.AccessTools.FieldRef<TerrainComp, Heightmap> Hmap = HarmonyLib.AccessTools.FieldRefAccess<TerrainComp, Heightmap>("m_hmap");
-        internal static readonly HarmonyLib.AccessTools.FieldRef<TerrainComp, ZNetView> NView = HarmonyLib.AccessTools.FieldRefAccess<TerrainComp, ZNetView>("m_nview");
+        internal static readonly AccessTools.FieldRef<TerrainComp, bool> Initialized = AccessTools.FieldRefAccess<TerrainComp, bool>("m_initialized");
+        internal static readonly AccessTools.FieldRef<TerrainComp, int> Width = AccessTools.FieldRefAccess<TerrainComp, int>("m_width");
+        internal static readonly AccessTools.FieldRef<TerrainComp, bool[]> ModifiedHeight = AccessTools.FieldRefAccess<TerrainComp, bool[]>("m_modifiedHeight");
+        internal static readonly AccessTools.FieldRef<TerrainComp, float[]> LevelDelta = AccessTools.FieldRefAccess<TerrainComp, float[]>("m_levelDelta");
+        internal static readonly AccessTools.FieldRef<TerrainComp, float[]> SmoothDelta = AccessTools.FieldRefAccess<TerrainComp, float[]>("m_smoothDelta");
+        internal static readonly AccessTools.FieldRef<TerrainComp, bool[]> ModifiedPaint = AccessTools.FieldRefAccess<TerrainComp, bool[]>("m_modifiedPaint");
+        internal static readonly AccessTools.FieldRef<TerrainComp, Color[]> PaintMask = AccessTools.FieldRefAccess<TerrainComp, Color[]>("m_paintMask");
+        internal static readonly AccessTools.FieldRef<TerrainComp, Heightmap> Hmap = AccessTools.FieldRefAccess<TerrainComp, Heightmap>("m_hmap");
+        internal static readonly AccessTools.FieldRef<TerrainComp, ZNetView> NView = AccessTools.FieldRefAccess<TerrainComp, ZNetView>("m_nview");
 
         /// <summary>
         /// Looked up with a bool parameter so the one-argument overload is the one called.
         /// </summary>
-        private static readonly System.Reflection.MethodInfo _save = HarmonyLib.AccessTools.Method(typeof(TerrainComp), "Save", new Type[] { typeof(bool) });
+        private static readonly System.Reflection.MethodInfo _save = AccessTools.Method(typeof(TerrainComp), "Save", new Type[] { typeof(bool) });
 
         internal static void Save(TerrainComp comp, bool paintOnly = false)
         {
