@@ -116,26 +116,26 @@ internal static class ClutterBootstrap
 
         float baseRadius = BaseRadiusOf(paint);
         int added = 0;
-        foreach (var treeName in ClutterCatalog.AllPrefabNames) {
+        foreach (var prefabName in ClutterCatalog.AllPrefabNames) {
             // Brush prefabs are kept across worlds; only their scene registration is redone.
-            if (!Prefabs.TryGetValue(treeName, out var tree) || tree == null) {
+            if (!Prefabs.TryGetValue(prefabName, out var brush) || brush == null) {
                 try {
-                    tree = CreateBrush(treeName, paintPiece, baseRadius);
+                    brush = CreateBrush(prefabName, paintPiece, baseRadius);
                 } catch (Exception exception) {
-                    Jotunn.Logger.LogWarning($"[MyDirtyHoe] Skipped clutter '{treeName}': {exception.Message}");
+                    Jotunn.Logger.LogWarning($"[MyDirtyHoe] Skipped clutter '{prefabName}': {exception.Message}");
                     continue;
                 }
-                Prefabs[treeName] = tree;
+                Prefabs[prefabName] = brush;
             }
 
-            if (!RegisterInZNetScene(tree)) {
-                Jotunn.Logger.LogWarning($"[MyDirtyHoe] Clutter prefab name clash: {tree.name}");
+            if (!RegisterInZNetScene(brush)) {
+                Jotunn.Logger.LogWarning($"[MyDirtyHoe] Clutter prefab name clash: {brush.name}");
                 continue;
             }
 
             // A dedicated server lists every brush; a client only those it has a definition for.
-            if (dedicated || ClutterCatalog.TryGet(treeName, out _)) {
-                AddToTable(table, tree);
+            if (dedicated || ClutterCatalog.TryGet(prefabName, out _)) {
+                AddToTable(table, brush);
                 added++;
             }
         }
@@ -157,7 +157,7 @@ internal static class ClutterBootstrap
             table.m_pieces.RemoveAll(piece => piece != null && piece.name == ForestryName);
         }
 
-        var reset = table.m_pieces.Find(piece => piece != null && piece.name == "mm_reset_terrain");
+        var reset = table.m_pieces.Find(piece => piece != null && piece.name == TerrainReset_Patches.ResetPieceName);
         if (reset != null) {
             MoveToEnd(table, reset);
         }
@@ -173,8 +173,8 @@ internal static class ClutterBootstrap
         }
     }
 
-    private static GameObject CreateBrush(string treeName, Piece template, float baseRadius) {
-        var brush = NewPrefabObject(PiecePrefix + treeName);
+    private static GameObject CreateBrush(string prefabName, Piece template, float baseRadius) {
+        var brush = NewPrefabObject(PiecePrefix + prefabName);
 
         var view = brush.AddComponent<ZNetView>();
         // Persistent so the placed brush objects are saved with the world.
@@ -182,19 +182,19 @@ internal static class ClutterBootstrap
 
         var piece = brush.AddComponent<Piece>();
         ConfigurePiece(piece, template);
-        piece.m_name = "$clutter_" + treeName;
+        piece.m_name = "$clutter_" + prefabName;
         piece.m_description = "$clutter_brush_desc";
         // Bundle bushes use an icon asset named with an "_icon" suffix; game clutter uses its own
         // prefab name.
-        piece.m_icon = LoadIcon(ClutterCatalog.IsBundlePrefab(treeName) ? treeName + "_icon" : treeName) ?? template.m_icon;
+        piece.m_icon = LoadIcon(ClutterCatalog.IsBundlePrefab(prefabName) ? prefabName + "_icon" : prefabName) ?? template.m_icon;
 
         var collider = brush.AddComponent<SphereCollider>();
         collider.radius = 0.65f;
         collider.center = new Vector3(0f, 0.35f, 0f);
 
-        var mine = brush.AddComponent<ClutterBrush>();
-        mine.PrefabName = treeName;
-        mine.BaseRadius = baseRadius;
+        var clutterBrush = brush.AddComponent<ClutterBrush>();
+        clutterBrush.PrefabName = prefabName;
+        clutterBrush.BaseRadius = baseRadius;
 
         brush.AddComponent<ClutterPatch>();
         brush.AddComponent<ClutterBrushGhost>();
@@ -211,9 +211,9 @@ internal static class ClutterBootstrap
         piece.m_icon = LoadIcon(EraserIconName) ?? template.m_icon;
         piece.m_canBeRemoved = false;
 
-        var mine = eraser.AddComponent<ClutterBrush>();
-        mine.BaseRadius = baseRadius;
-        mine.EraseMode = true;
+        var clutterBrush = eraser.AddComponent<ClutterBrush>();
+        clutterBrush.BaseRadius = baseRadius;
+        clutterBrush.EraseMode = true;
 
         eraser.AddComponent<ClutterBrushGhost>();
         return eraser;
@@ -228,9 +228,9 @@ internal static class ClutterBootstrap
         piece.m_icon = LoadIcon(ForestryName) ?? template.m_icon;
         piece.m_canBeRemoved = false;
 
-        var mine = tool.AddComponent<ClutterBrush>();
-        mine.BaseRadius = baseRadius;
-        mine.ClearForestry = true;
+        var clutterBrush = tool.AddComponent<ClutterBrush>();
+        clutterBrush.BaseRadius = baseRadius;
+        clutterBrush.ClearForestry = true;
 
         tool.AddComponent<ClutterBrushGhost>();
         return tool;
@@ -301,11 +301,11 @@ internal static class ClutterBootstrap
     // The largest radius of the Paint template's terrain operations.
     private static float BaseRadiusOf(GameObject paintPrefab) {
         // Only enabled operations count; e.g. level 3 and paint 2 give 3.
-        var paint = paintPrefab.GetComponent<TerrainOp>();
+        var terrainOp = paintPrefab.GetComponent<TerrainOp>();
 
         float radius = 0f;
-        if (paint != null && paint.m_settings != null) {
-            var s = paint.m_settings;
+        if (terrainOp != null && terrainOp.m_settings != null) {
+            var s = terrainOp.m_settings;
             if (s.m_level) {
                 radius = Mathf.Max(radius, s.m_levelRadius);
             }

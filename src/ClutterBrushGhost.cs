@@ -34,7 +34,7 @@ internal sealed class ClutterBrushGhost : MonoBehaviour
 
     internal void Draw() {
         // A failed ring creation is remembered, so Shader.Find is not repeated every draw.
-        if (_brush == null || !isGhost || ((_ring == null) && (!CreateRing()))) {
+        if (_brush == null || !isGhost || (_ring == null && !CreateRing())) {
             return;
         }
 

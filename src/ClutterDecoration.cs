@@ -122,11 +122,11 @@ internal sealed class ClutterPatch : MonoBehaviour, IPlaced
         if (_brush == null || _znv == null || !_znv.IsValid() || !_znv.IsOwner()) return;
         float radius = Mathf.Max(0.25f, _brush.CurrentRadius);
         int count = ClutterCatalog.TryGet(_brush.PrefabName, out var definition) ? ComputeCount(definition, radius) : 0;
-        var z = _znv.GetZDO();
-        z.Set(KeyRadius, radius);
-        z.Set(KeySeed, CreateSeed());
-        z.Set(KeyCount, count);
-        z.Set(KeyErase, string.Empty);
+        var zdo = _znv.GetZDO();
+        zdo.Set(KeyRadius, radius);
+        zdo.Set(KeySeed, CreateSeed());
+        zdo.Set(KeyCount, count);
+        zdo.Set(KeyErase, string.Empty);
         Track();
         Load();
     }
@@ -140,15 +140,15 @@ internal sealed class ClutterPatch : MonoBehaviour, IPlaced
 
     private void Load()
     {
-        var z = _znv != null && _znv.IsValid() ? _znv.GetZDO() : null;
-        if (z == null) return;
-        _radius = Mathf.Max(0.25f, z.GetFloat(KeyRadius, _brush != null ? _brush.BaseRadius : 2f));
-        _seed = z.GetInt(KeySeed);
+        var zdo = _znv != null && _znv.IsValid() ? _znv.GetZDO() : null;
+        if (zdo == null) return;
+        _radius = Mathf.Max(0.25f, zdo.GetFloat(KeyRadius, _brush != null ? _brush.BaseRadius : 2f));
+        _seed = zdo.GetInt(KeySeed);
         // A zero seed means none was stored; falling back to a seed built from prefab and position
         // still gives all peers the same layout.
         if (_seed == 0) _seed = PositionSeed();
-        _count = Mathf.Max(0, z.GetInt(KeyCount));
-        LoadEraseData(z.GetString(KeyErase, string.Empty));
+        _count = Mathf.Max(0, zdo.GetInt(KeyCount));
+        LoadEraseData(zdo.GetString(KeyErase, string.Empty));
     }
 
     internal static void RegenerateAll()
@@ -245,8 +245,8 @@ internal sealed class ClutterPatch : MonoBehaviour, IPlaced
         // Ownership may not be granted immediately; the second check below stops writing to a ZDO
         // this peer does not own.
         if (!_znv.IsOwner()) _znv.ClaimOwnership();
-        var z = _znv.GetZDO();
-        if (z == null || !_znv.IsOwner()) return;
+        var zdo = _znv.GetZDO();
+        if (zdo == null || !_znv.IsOwner()) return;
         // Merge the latest networked erasures before adding one, so another peer's circles are not
         // overwritten.
         SyncErase();
@@ -254,7 +254,7 @@ internal sealed class ClutterPatch : MonoBehaviour, IPlaced
         if (!AddEraseCircle(new Vector2(delta.x, delta.z), Mathf.Max(0.25f, radius))) return;
 
         _eraseData = SerializeEraseCircles();
-        z.Set(KeyErase, _eraseData);
+        zdo.Set(KeyErase, _eraseData);
         BuildSets();
         // Once a fully generated patch has every instance erased, the whole object is removed from
         // the network.
@@ -266,9 +266,9 @@ internal sealed class ClutterPatch : MonoBehaviour, IPlaced
 
     private bool SyncErase()
     {
-        var z = _znv != null && _znv.IsValid() ? _znv.GetZDO() : null;
-        if (z == null) return false;
-        string data = z.GetString(KeyErase, string.Empty);
+        var zdo = _znv != null && _znv.IsValid() ? _znv.GetZDO() : null;
+        if (zdo == null) return false;
+        string data = zdo.GetString(KeyErase, string.Empty);
         if (data == _eraseData) return false;
         LoadEraseData(data);
         return true;
@@ -467,11 +467,11 @@ internal sealed class ClutterPatch : MonoBehaviour, IPlaced
 
     private int CreateSeed()
     {
-        var z = _znv != null && _znv.IsValid() ? _znv.GetZDO() : null;
+        var zdo = _znv != null && _znv.IsValid() ? _znv.GetZDO() : null;
         unchecked
         {
             int value = 17;
-            value = value * 31 + (z != null ? z.m_uid.GetHashCode() : Environment.TickCount);
+            value = value * 31 + (zdo != null ? zdo.m_uid.GetHashCode() : Environment.TickCount);
             value = value * 31 + PositionSeed();
             // Zero is kept as the "no seed" marker, so a real seed is never zero.
             return value != 0 ? value : 1;
@@ -516,19 +516,19 @@ internal static class ClutterScatter
     {
         var result = new List<ClutterInstance>(count);
         complete = true;
-        var permutation = new System.Random(seed);
-        double offsetX = permutation.NextDouble(), offsetY = permutation.NextDouble();
+        var layoutRandom = new System.Random(seed);
+        double radialOffset = layoutRandom.NextDouble(), angleOffset = layoutRandom.NextDouble();
         // Derived from the same seed so a placed patch gets fresh per-instance values while the
         // point layout stays tied to the first generator's offsets.
-        var values = new System.Random(seed * 397 ^ 1374496523);
+        var instanceRandom = new System.Random(seed * 397 ^ 1374496523);
         for (int i = 0; i < count; i++)
         {
-            float yaw = (float)(values.NextDouble() * 360.0);
-            float scale = Mathf.Lerp(definition.ScaleMin, definition.ScaleMax, (float)values.NextDouble());
-            float sink = (float)((values.NextDouble() * 2.0 - 1.0) * definition.RandomOffset);
+            float yaw = (float)(instanceRandom.NextDouble() * 360.0);
+            float scale = Mathf.Lerp(definition.ScaleMin, definition.ScaleMax, (float)instanceRandom.NextDouble());
+            float heightOffset = (float)((instanceRandom.NextDouble() * 2.0 - 1.0) * definition.RandomOffset);
             // Offset low-discrepancy points spread evenly without storing a list per clutter object.
-            double radial = Math.Sqrt(Frac(offsetX + (i + 1) * 0.7548776662466927)) * radius;
-            double angle = Frac(offsetY + (i + 1) * 0.5698402909980532) * Math.PI * 2.0;
+            double radial = Math.Sqrt(Frac(radialOffset + (i + 1) * 0.7548776662466927)) * radius;
+            double angle = Frac(angleOffset + (i + 1) * 0.5698402909980532) * Math.PI * 2.0;
             var sample = center + new Vector3((float)(Math.Cos(angle) * radial), 0f, (float)(Math.Sin(angle) * radial));
             if (!TryGetGround(sample, out var point, out var normal))
             {
@@ -547,7 +547,7 @@ internal static class ClutterScatter
                 }
                 point.y = surface;
             }
-            point.y += sink;
+            point.y += heightOffset;
             var rotation = Quaternion.Euler(0f, yaw, 0f);
             if (definition.TerrainTilt) rotation = Quaternion.FromToRotation(Vector3.up, normal) * rotation;
             result.Add(new ClutterInstance { Position = point, Rotation = rotation, Scale = scale });

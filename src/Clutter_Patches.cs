@@ -76,10 +76,10 @@ namespace MyDirtyHoe
 
             private static bool Prefix(ZNetScene __instance, ZDO zdo, ref GameObject __result)
             {
-                int prefab = zdo.GetPrefab();
+                int prefabHash = zdo.GetPrefab();
                 // Only ZDOs whose prefab is unknown and that carry the old clutter keys are
                 // dropped; everything else is created normally.
-                if (prefab == 0 || __instance.GetPrefab(prefab) != null || !IsLegacyClutter(zdo))
+                if (prefabHash == 0 || __instance.GetPrefab(prefabHash) != null || !IsLegacyClutter(zdo))
                     return true;
 
                 __result = null;
@@ -101,9 +101,7 @@ namespace MyDirtyHoe
 
             private static bool IsLegacyClutter(ZDO zdo)
             {
-                string id;
-                float radius;
-                return zdo.GetString("mdh_clutter_id", out id) || zdo.GetString("mdh_clutter", out id) || zdo.GetFloat("mdh_radius", out radius);
+                return zdo.GetString("mdh_clutter_id", out _) || zdo.GetString("mdh_clutter", out _) || zdo.GetFloat("mdh_radius", out _);
             }
         }
 
