@@ -125,10 +125,10 @@ namespace MyDirtyHoe
                     Vector3 side = Vector3.Cross(Vector3.up, axis);
 
                     Vector3 offset = Flat(ghost.position - centre);
-                    int a = Mathf.RoundToInt(Vector3.Dot(offset, axis) / spacing);
-                    int b = Mathf.RoundToInt(Vector3.Dot(offset, side) / spacing);
-                    if (a == 0 && b == 0) { a = 1; }
-                    Vector3 snapped = centre + (axis * a + side * b) * spacing;
+                    int axisSteps = Mathf.RoundToInt(Vector3.Dot(offset, axis) / spacing);
+                    int sideSteps = Mathf.RoundToInt(Vector3.Dot(offset, side) / spacing);
+                    if (axisSteps == 0 && sideSteps == 0) { axisSteps = 1; }
+                    Vector3 snapped = centre + (axis * axisSteps + side * sideSteps) * spacing;
                     if (Heightmap.GetHeight(snapped, out float height)) { snapped.y = height; }
                     ghost.position = snapped;
                     DrawGrid(centre, axis, spacing);

@@ -194,14 +194,14 @@ namespace MyDirtyHoe
             // The checks run in priority order: ramp, road, planting, clutter brush, reset,
             // generic terrain op, then scalable pieces; the first match returns, so a piece shows
             // only one set of lines.
-            if (name == "mm_ramp")
+            if (name == RampTool.PieceName)
             {
                 AddLine(sb, RampText.Get("hoe_key_scroll"), "hoe_key_ramp_paint");
                 AddLine(sb, MainConfig.rampCancelKey.Value, "hoe_key_ramp_back");
                 AddLine(sb, MainConfig.undoHotKey.Value, "hoe_key_undo");
                 return sb.ToString();
             }
-            if (name == "mm_road")
+            if (name == RoadTool.PieceName)
             {
                 AddLine(sb, RampText.Get("hoe_key_click"), "hoe_key_road_build");
                 AddLine(sb, RampText.Get("hoe_key_scroll"), "hoe_key_road_width");
@@ -226,7 +226,7 @@ namespace MyDirtyHoe
 
             // Checked before the generic TerrainOp branch so the reset tool gets the reset-hotkey
             // line instead of the modifier-click line.
-            if (name == "mm_reset_terrain")
+            if (name == TerrainReset_Patches.ResetPieceName)
             {
                 AddRadiusLines(sb);
                 AddLine(sb, MainConfig.shapeHotKey.Value, "hoe_key_shape");

@@ -170,8 +170,7 @@ namespace MyDirtyHoe
                 int steps = MainConfig.undoSteps.Value;
                 if (History.Count > steps)
                 {
-                    // With undoSteps at 3 and 5 entries, the two oldest are removed; a setting of
-                    // 0 or less empties the history.
+                    // With undoSteps at 3 and 5 entries, the two oldest are removed.
                     History.RemoveRange(0, History.Count - steps);
                 }
                 // Disarmed right away so a second SetCreator in the same placement is not recorded

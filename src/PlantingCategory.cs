@@ -73,12 +73,11 @@ namespace MyDirtyHoe
                 Planting.Add(prefab);
             }
 
-            // Already appended at the end in the same order: nothing to do.
-            int remainderLength = hoeTable.m_pieces.Count - Planting.Count;
+            int tailStart = hoeTable.m_pieces.Count - Planting.Count;
             // Skip when the hoe table already ends with the planting list in the same order: 12
             // hoe pieces and 4 planting ones compare indices 8 to 11. The negative check stops
             // GetRange from throwing when the table is shorter than the list.
-            if (remainderLength >= 0 && hoeTable.m_pieces.GetRange(remainderLength, Planting.Count).SequenceEqual(Planting))
+            if (tailStart >= 0 && hoeTable.m_pieces.GetRange(tailStart, Planting.Count).SequenceEqual(Planting))
                 return;
             // Remove then append, so every planting piece appears exactly once, at the end, in the
             // cultivator's order.

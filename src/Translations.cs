@@ -30,7 +30,7 @@ namespace MyDirtyHoe
             = new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
 
         private static string _folder;
-        private static string _mod;
+        private static string _modName;
         private static bool _hooked;
         private static FileSystemWatcher _watcher;
         /// <summary>
@@ -88,10 +88,10 @@ namespace MyDirtyHoe
         public static void Load(BaseUnityPlugin plugin)
         {
             // Used only as a log prefix and as the folder name under the config path.
-            _mod = plugin.Info.Metadata.Name;
+            _modName = plugin.Info.Metadata.Name;
             using (var stream = plugin.GetType().Assembly.GetManifestResourceStream("translations/English.json"))
                 _builtIn = stream != null ? Parse(new StreamReader(stream).ReadToEnd()) : LocalisedText.Localization.GetTranslations("English").ToDictionary(p => p.Key, p => p.Value);
-            _folder = Path.Combine(Paths.ConfigPath, _mod, "Translations");
+            _folder = Path.Combine(Paths.ConfigPath, _modName, "Translations");
             try
             {
                 // A failure here is only logged; ReadFiles and Watch both check the folder exists
@@ -100,7 +100,7 @@ namespace MyDirtyHoe
             }
             catch (Exception e)
             {
-                Debug.LogWarning($"[{_mod}] Could not make the translations folder {_folder}: {e.Message}");
+                Debug.LogWarning($"[{_modName}] Could not make the translations folder {_folder}: {e.Message}");
             }
 
             ReadFiles();
@@ -108,7 +108,7 @@ namespace MyDirtyHoe
             // in the files gives 5.
             var missing = _builtIn.Keys.Count(k => !Languages.TryGetValue("English", out var file) || !file.ContainsKey(k));
             if (missing > 0)
-                Debug.LogWarning($"[{_mod}] {missing} English translation(s) missing from {_folder}, using the built-in text for them.");
+                Debug.LogWarning($"[{_modName}] {missing} English translation(s) missing from {_folder}, using the built-in text for them.");
             Watch();
             // Load may run more than once; the flag keeps Apply from being subscribed twice. Jotunn
             // puts the mods' words in again on its own, so the files are laid over them after it.
@@ -144,11 +144,11 @@ namespace MyDirtyHoe
                 // stays in the game until the next change.
                 ReadFiles();
                 Apply();
-                Debug.Log($"[{_mod}] Translations read again from {_folder}");
+                Debug.Log($"[{_modName}] Translations read again from {_folder}");
             }
             catch (Exception e)
             {
-                Debug.LogWarning($"[{_mod}] Could not read the translations again: {e.Message}");
+                Debug.LogWarning($"[{_modName}] Could not read the translations again: {e.Message}");
             }
         }
 
@@ -171,7 +171,7 @@ namespace MyDirtyHoe
                     // from.
                     if (string.Equals(directory, root, StringComparison.OrdinalIgnoreCase))
                     {
-                        Debug.LogWarning($"[{_mod}] Skipping {file}: translation files must be in a language folder, e.g. Translations{Path.DirectorySeparatorChar}English.");
+                        Debug.LogWarning($"[{_modName}] Skipping {file}: translation files must be in a language folder, e.g. Translations{Path.DirectorySeparatorChar}English.");
                         continue;
                     }
                     // Only the immediate folder names the language, so
@@ -190,7 +190,7 @@ namespace MyDirtyHoe
                     {
                         // One unreadable file skips only itself; the others in the folder still
                         // load.
-                        Debug.LogWarning($"[{_mod}] Could not read {file}: {e.Message}");
+                        Debug.LogWarning($"[{_modName}] Could not read {file}: {e.Message}");
                     }
                 }
             }
@@ -227,7 +227,7 @@ namespace MyDirtyHoe
             }
             catch (Exception e)
             {
-                Debug.LogWarning($"[{_mod}] Could not watch the translation files: {e.Message}");
+                Debug.LogWarning($"[{_modName}] Could not watch the translation files: {e.Message}");
             }
         }
 
@@ -353,8 +353,7 @@ namespace MyDirtyHoe
                 // Distinct keeps one setting listed twice from hooking the same handler twice.
                 foreach (var setting in settings.Where(s => s != null).Distinct())
                 {
-                    var type = setting.GetType();
-                    var ev = type.GetEvent("SettingChanged");
+                    var ev = setting.GetType().GetEvent("SettingChanged");
                     if (ev == null)
                         continue;
                     ev.AddEventHandler(setting, changed);
@@ -524,12 +523,12 @@ namespace MyDirtyHoe
 
             // Remove from the game's dictionary translations this mod added that this language no
             // longer has.
-            var cachedWords = GameWords?.GetValue(loc) as Dictionary<string, string>;
+            var gameWords = GameWords?.GetValue(loc) as Dictionary<string, string>;
             // Keys given last time but absent now are removed, so a key deleted from a file stops
             // showing.
             foreach (var key in _given.Keys)
                 if (!desired.ContainsKey(key))
-                    cachedWords?.Remove(key);
+                    gameWords?.Remove(key);
 
             // Remember every key the groups set, so Unload can put them back.
             _runtimeGiven.Clear();

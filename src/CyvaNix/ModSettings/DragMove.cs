@@ -23,8 +23,8 @@ internal sealed class DragMove : MonoBehaviour,
             return;
         }
 
-        // Without a canvas the delta is used unscaled, e.g. a 10 px drag at scale 2 moves 5 units
-        // only when a canvas is found.
+        // The delta is divided by the canvas scale, e.g. a 10 px drag at scale 2 moves 5 units;
+        // without a canvas it is used unscaled.
         var scale = m_canvas != null ? m_canvas.scaleFactor : 1f;
         Target.anchoredPosition = Clamp(Target.anchoredPosition + eventData.delta / scale);
     }
