@@ -54,17 +54,11 @@ namespace MyDirtyHoe
         }
 
         /// <summary>The heightmaps whose square overlaps the square of radius around center.</summary>
-        private static IEnumerable<Heightmap> Touched(Vector3 center, float radius)
+        private static List<Heightmap> Touched(Vector3 center, float radius)
         {
-            foreach (Heightmap heightmap in Heightmap.GetAllHeightmaps())
-            {
-                if (heightmap == null || heightmap.IsDistantLod) { continue; }
-                Vector3 hp = heightmap.transform.position;
-                float half = heightmap.m_width * heightmap.m_scale * 0.5f;
-                if (hp.x + half < center.x - radius || hp.x - half > center.x + radius ||
-                    hp.z + half < center.z - radius || hp.z - half > center.z + radius) { continue; }
-                yield return heightmap;
-            }
+            List<Heightmap> heightmaps = new List<Heightmap>();
+            Heightmap.FindHeightmap(center, radius, heightmaps);
+            return heightmaps;
         }
 
         /// <summary>
