@@ -112,16 +112,14 @@ internal sealed class ModSettings : MonoBehaviour
     private void Editor(RectTransform parent, ConfigEntryBase entry, Vector2 position) {
         Vector2 size = new Vector2(Width / 2f - 10f, RowHeight - 4f);
         Type type = entry.SettingType;
+        RectTransform rect = NewRect(entry.Definition.Key, parent, size);
+        rect.anchoredPosition = position;
 
         if (type == typeof(bool)) {
-            RectTransform rect = NewRect(entry.Definition.Key, parent, size);
-            rect.anchoredPosition = position;
             UnityEngine.UI.Toggle toggle = rect.gameObject.AddComponent<UnityEngine.UI.Toggle>();
             toggle.isOn = (bool)entry.BoxedValue;
             toggle.onValueChanged.AddListener(on => Changed(entry, on));
         } else if (type.IsEnum) {
-            RectTransform rect = NewRect(entry.Definition.Key, parent, size);
-            rect.anchoredPosition = position;
             Dropdown dropdown = rect.gameObject.AddComponent<Dropdown>();
             string[] names = Enum.GetNames(type);
             dropdown.options = names.Select(name => new Dropdown.OptionData(name)).ToList();
@@ -129,8 +127,6 @@ internal sealed class ModSettings : MonoBehaviour
             dropdown.onValueChanged.AddListener(index => Changed(entry, Enum.Parse(type, names[index])));
         } else {
             // Numbers, text and shortcuts are typed as the config file writes them.
-            RectTransform rect = NewRect(entry.Definition.Key, parent, size);
-            rect.anchoredPosition = position;
             rect.gameObject.AddComponent<Image>().color = new Color(0f, 0f, 0f, 0.5f);
             InputField field = rect.gameObject.AddComponent<InputField>();
             field.textComponent = NewText(rect, "", size, Vector2.zero);
